@@ -314,7 +314,7 @@ namespace ReaderManagement
             Match match = regex.Match(line);
             if (match.Success)
             {
-                (CurrentRequest.Parameters[0] as GetBatteryChargeStateEventArgs).ChargingEnabled = (match.Value[5] != '0');
+                (CurrentRequest.Parameters[0] as GetBatteryChargeStateEventArgs).ChargingEnabled = (match.Value[6] != '0');
                 (CurrentRequest.Parameters[0] as GetBatteryChargeStateEventArgs).IsCharging = (match.Value[8] != '0');
             }
             // Success needs a status line before the OK. An OK with no status line raises the

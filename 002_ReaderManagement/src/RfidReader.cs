@@ -1834,13 +1834,13 @@ public partial class RfidReader {
 
 		}
 
-		else if (answer.StartsWith("+PC_FUEL_CUR=") && answer.Length > 14) {
+		else if (answer.StartsWith("+PC_FUEL_CUR=") && answer.Length > 13) {
 
 			try {
 
-				int current = Convert.ToInt32(answer.Substring(14));
+				int current = Convert.ToInt32(answer.Substring(13).TrimStart('-'));
 
-				// Character 13 is the sign. The digits from index 14 are parsed on their own and
+				// Character 13 may be the sign. The digits after it are parsed on their own and
 				// then negated, so "-250" gives -250.
 				if (answer[13] == '-')
 
