@@ -463,6 +463,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 		public DRV8811(SerialPort sp, SynchronizationContext context, string applicationPath, bool setConfigOnStartup)
 		{
 			this.SerialPort = sp;
+			this.SerialPort.DataReceived += new SerialDataReceivedEventHandler(SerialPort_DataReceived);
 			this.synchContext = context;
 			this.waitHandle = new ManualResetEvent(false);
 
@@ -1204,8 +1205,8 @@ namespace ReaderManagement.Devices.DRV8811EVM
 		#region [Process Requests]
 		/// <summary>
 		/// Worker loop. It waits while the queue is empty, takes one request, builds its content
-		/// and writes it. After a write it sleeps 100 ms, then moves straight on to the next
-		/// request without waiting for the reply.
+		/// and writes it. After a write it waits 100 ms, with awaitResponseLock released so the reply
+		/// can be parsed, then moves straight on to the next request without waiting for the reply.
 		/// </summary>
 		protected void SendRequest(object obj)
 		{
@@ -1250,7 +1251,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 						// Replies arriving before this flag is set are discarded by the receive
 						// handler.
 						AwaitResponse = true;
-						Thread.Sleep(100);
+						Monitor.Wait(awaitResponseLock, 100);
 						continue;
 					}
 					catch (Exception exc)
