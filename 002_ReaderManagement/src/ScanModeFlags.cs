@@ -8,6 +8,7 @@ namespace ReaderManagement
 	/// </summary>
 	public enum ScanModeFlags
 	{
+		Disable          = 0x0000,
 		Enable           = 0x0001,
 		Unknown          = 0x0002,
 		AC               = 0x0004,
