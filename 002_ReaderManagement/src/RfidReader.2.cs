@@ -1,6 +1,5 @@
 namespace ReaderManagement
 {
-    using FTD2XX_NET;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

@@ -1206,7 +1206,7 @@ public partial class RfidReader {
 
 			ant = short.Parse(antStr);
 
-			AddRfidTag(uid, rssi, ant, 0, null, 0, "", 0);
+			AddRfidTag(uid, rssi, 0, ant, null, 0, "", 0);
 
 		}
 
