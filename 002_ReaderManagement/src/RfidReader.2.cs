@@ -1,5 +1,6 @@
 namespace ReaderManagement
 {
+    using FTD2XX_NET;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;

@@ -829,7 +829,7 @@ public partial class RfidReader {
 
 		short[] progress = TagMemoryReadWriteProgress;
 
-		byte[,] newMemory = memoryToWrite.TagMemory;
+		byte[,] newMemory = memoryToWrite.NewTagMemory;
 
 		string uid = string.IsNullOrEmpty(memoryToWrite.Uid) ? (info == null ? null : info.Uid) : memoryToWrite.Uid;
 
@@ -1725,9 +1725,7 @@ public partial class RfidReader {
 
 		if (answer.Equals("OK")) {
 
-			if (!IsTestReader)
-
-				OnSetLEDStateSuccessful(new LEDStateSingleEventArgs(led.Antenna, led.State));
+			OnSetLEDStateSuccessful(new LEDStateSingleEventArgs(led.Antenna, led.State));
 
 			waitForConfirmation = RequestType.None;
 
