@@ -16,6 +16,7 @@ import sys
 
 sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), ".."))
 import ptyserial  # noqa: E402
+from battery_log import BatteryLog  # noqa: E402
 
 # scan mode words in the order the reader reports them; numbered modes as the older firmware knows them
 SCAN_WORDS = ["AC", "ANT", "RSSI", "DATA", "SHORT", "TYPE", "TEMPERATURE", "BEEP"]
@@ -38,7 +39,7 @@ class Tag:
         self.temperature = 0
 
 
-class AtReader:
+class AtReader(BatteryLog):
     def __init__(self, args):
         self.port = None
         self.serial = args.serial
@@ -56,6 +57,7 @@ class AtReader:
             uid, antenna, rssi = sighting.split(":")
             tag = self.tags.setdefault(uid, Tag(uid, args.blocks, args.block_size))
             tag.antennas[int(antenna)] = int(rssi)
+        self.setup_battery_log()
 
     # ---------- commands: (pattern, method); the method gets the match and returns the answer lines
     COMMANDS = [
@@ -70,7 +72,7 @@ class AtReader:
         (r"AT\+RF=([01])", "set_hf_field"),
         (r"AT\+ISOSEL\?", "get_iso_modes"),
         (r"AT\+ISOSEL=(.*)", "set_iso_modes"),
-    ]
+    ] + BatteryLog.COMMANDS
 
     def info(self, m):
         return ["S/N " + self.serial, "FW %s, Build %s, %s" % (self.firmware, self.build, self.date), "OK"]
@@ -170,7 +172,9 @@ class AtReader:
     def run(self, port):
         self.port = port
         for line in port.lines():
-            for answer in self.answer(line.strip()):
+            answers = self.answer(line.strip())
+            self.log_reported(answers)
+            for answer in answers:
                 port.write(answer + "\r\n")
 
 
