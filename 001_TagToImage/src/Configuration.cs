@@ -230,9 +230,8 @@ namespace TagToImage
         }
 
         /// <summary>
-        /// The background image and stretch are set through their fields, so the user settings are
-        /// left untouched. DefaultImageUri goes through its setter, so that setting reads "" until
-        /// ReadAppConfig restores it.
+        /// The background image, stretch and default tag image are set through their fields, so the
+        /// user settings are left untouched until ReadAppConfig reads them.
         /// </summary>
         public Configuration(MainWindow mainWin)
         {
@@ -244,7 +243,7 @@ namespace TagToImage
             this.mainWin = mainWin;
             this.displayBackgroundImage = "";
             this.displayBackgroundStretch = Stretch.UniformToFill;
-            this.DefaultImageUri = "";
+            this.defaultImageUri = "";
         }
 
         #region PropertyChanged Event Stuff

@@ -7,7 +7,6 @@ using System.IO.Ports;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Controls.Primitives;
 using System.Windows.Shapes;
 using System.Xml.Serialization;
@@ -124,7 +123,7 @@ namespace TagToImage
 
         private void manager_selretecReaderListChanged(object sender, SelretecReaderListChangedEventArgs e)
         {
-            if (e.Action == ReaderListAction.ADD)
+            if (e.Action == ReaderListAction.ReaderAdded)
             {
                 SelretecReaderItem readerListViewItems = new SelretecReaderItem(e.Reader);
                 e.Reader.objRef = readerListViewItems;
@@ -201,7 +200,7 @@ namespace TagToImage
 
             // ADD and NEW are handled the same way. A Uid already in TagItems is ignored, so
             // TagCount never counts a tag twice.
-            if (e.Action == TagListAction.ADD || e.Action == TagListAction.NEW)
+            if (e.Action == TagListAction.TagAdded || e.Action == TagListAction.TagUpdated)
             {
                 bool itemFound = false;
                 foreach (TagItem ti in rlvi.TagItems)
@@ -283,7 +282,7 @@ namespace TagToImage
                                 // After a successful write every byte is marked NEW and the memory
                                 // string is rebuilt. On failure the bytes go back to OLD and the
                                 // string is left as it was.
-                                tmi.Status = MemoryByteStatus.NEW;
+                                tmi.Status = MemoryByteStatus.WriteOk;
                             }
                         }
                     }
@@ -314,7 +313,7 @@ namespace TagToImage
                             for (int j = mem.GetLowerBound(1); j <= blockCount; j++)
                             {
                                 TagMemoryItem tmi = mem[i, j];
-                                tmi.Status = MemoryByteStatus.OLD;
+                                tmi.Status = MemoryByteStatus.WriteError;
                             }
                         }
                     }
@@ -539,15 +538,15 @@ namespace TagToImage
                 {
                     if ((sender as RfidReader).TagMemoryReadWriteProgress[e.Row] == (byte)RfidReader.TagMemOperationStatus.READING)
                     {
-                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.READING;
+                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.Reading;
                     }
                     else if ((sender as RfidReader).TagMemoryReadWriteProgress[e.Row] == (byte)RfidReader.TagMemOperationStatus.WRITING)
                     {
-                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.NEW;
+                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.WriteOk;
                     }
                     else if ((sender as RfidReader).TagMemoryReadWriteProgress[e.Row] == (byte)RfidReader.TagMemOperationStatus.ERASING)
                     {
-                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.ERASING;
+                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.Erasing;
                     }
                 }
             }

@@ -14,8 +14,6 @@ using Microsoft.Win32;
 using System.ComponentModel;
 using System.Windows.Threading;
 using TagToImage.Animations;
-using System.Windows.Controls.DataVisualization.Charting;
-using System.Windows.Controls.DataVisualization.Charting.Primitives;
 
 
 namespace TagToImage
@@ -99,8 +97,8 @@ namespace TagToImage
         /// </summary>
         private void reader_tagChanged(object sender, TagChangedEventArgs e)
         {
-            if (e.Action == TagListAction.TagAddedUpdated ||
-                e.Action == TagListAction.TagRemovedUpdated)
+            if (e.Action == TagListAction.TagAdded ||
+                e.Action == TagListAction.TagUpdated)
             {
                 RfidReader reader = sender as RfidReader;
                 ReaderItem readerItem = reader.objRef as ReaderItem;
@@ -174,7 +172,7 @@ namespace TagToImage
                 // it is being enumerated.
                 if (!found)
                 {
-                    TagItem item = new TagItem(e.Tag, reader, null, readerItem as object);
+                    TagItem item = new TagItem(e.Tag, reader, null, readerItem);
                                         
                     // A stored config with the same Uid is attached before the item is shown, so
                     // its image appears immediately.
@@ -562,8 +560,6 @@ namespace TagToImage
 
         #region animation things
 
-        bool antennaDisplayIsHidden = false;
-        double antennaDisplayWidth = 0;
         void ShowAntennaDisplay(object sender, RoutedEventArgs e)
         {
             // The hidden flag makes repeated Show calls no-ops, so the stored width is not
@@ -621,8 +617,6 @@ namespace TagToImage
             }
         }
 
-        bool readerDisplayIsHidden = false;
-        double readerDisplayWidth = 0;
         void ShowReaderDisplay(object sender, RoutedEventArgs e)
         {
             if (!IsLoaded) return;
@@ -672,8 +666,6 @@ namespace TagToImage
             }
         }
 
-        bool memoryDisplayIsHidden = false;
-        double memoryDisplayWidth = 0;
         void ShowMemoryDisplay(object sender, RoutedEventArgs e)
         {
             if (!IsLoaded) return;
@@ -722,7 +714,6 @@ namespace TagToImage
                 MemoryDisplayColumnDef.Width = new GridLength(memoryDisplayWidth);
             }
         }
-        bool menuIsHidden = false;
         private void ToggleShowMenu_Checked(object sender, RoutedEventArgs e)
         {
             if (!IsLoaded) return;
@@ -745,8 +736,6 @@ namespace TagToImage
             }
         }
 
-        bool logDisplayIsHidden = false;
-        double logDisplayHeight = 0;
         void ShowLogDisplay(object sender, RoutedEventArgs e)
         {
             if (!IsLoaded) return;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Input;
 using System.Timers;
 using ReaderManagement;
@@ -804,7 +803,7 @@ namespace TagToImage
                 // The two strings are joined without a separator, so one of them must supply the
                 // path separator. Any failure to start the process is reported as a missing
                 // manual.
-                System.Diagnostics.Process.Start(RootDirectory + USERMANUALLOCATION);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(RootDirectory + USERMANUALLOCATION) { UseShellExecute = true });
             }
             catch
             {

@@ -8,14 +8,11 @@ using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.DataVisualization.Charting;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using Microsoft.Win32;
-using PropertyChanged;
-using ReaderB;
-using TagToImage.Helper;
+using ReaderManagement;
 using TagToImage.Properties;
 using ComboBox = System.Windows.Controls.ComboBox;
 using MessageBox = System.Windows.MessageBox;
@@ -298,8 +295,8 @@ namespace TagToImage
 					// If the last mode updated antennas in realtime inventory, or was not a slow
 					// inventory, a fresh mode is built from the menu checkboxes. Otherwise the
 					// recorded mode is restored exactly.
-					if((this.SelectedReader.LastScanMode & ScanMode.RealtimeInventory_UpdateAntenna) == ScanMode.RealtimeInventory_UpdateAntenna
-						|| (this.SelectedReader.LastScanMode & ScanMode.Slow_Inventory) != ScanMode.Slow_Inventory){
+					if((this.SelectedReader.LastScanMode & ScanModeFlags.Ant) == ScanModeFlags.Ant
+						|| (this.SelectedReader.LastScanMode & ScanModeFlags.Enable) != ScanModeFlags.Enable){
 						this.SelectedReader.Reader.ChangeScanMode(true, this.MenuScanModeAc.IsChecked, this.MenuScanModeAnt.IsChecked, this.MenuScanModeRssi.IsChecked, this.MenuScanModeData.IsChecked, false, this.MenuScanModeType.IsChecked);
 					}
 					else{
@@ -486,13 +483,13 @@ namespace TagToImage
 
 		private void MenuHoldTags_Checked(object sender, RoutedEventArgs e) {
 			if(this.ReaderSelected){
-				this.SelectedReader.Reader.StartHoldTagMode();
+				this.SelectedReader.HoldTagMode = true;
 			}
 		}
 
 		private void MenuHoldTags_Unchecked(object sender, RoutedEventArgs e) {
 			if(this.ReaderSelected){
-				this.SelectedReader.Reader.StopHoldTagMode();
+				this.SelectedReader.HoldTagMode = false;
 			}
 		}
 
@@ -603,7 +600,7 @@ namespace TagToImage
 
 		private void MenuSetHfPower1_Click(object sender, RoutedEventArgs e) {
 			if(this.ReaderSelected){
-				this.SelectedReader.Reader.SetHfPower(2);
+				this.SelectedReader.Reader.SetHfPower(1);
 			}
 		}
 

@@ -15,12 +15,18 @@ using ReaderManagement;
 using TagToImage.Properties;
 using TagToImage.UserControls;
 using TagToImage.Windows;
-using System.Windows.Controls.DataVisualization.Charting;
 
 namespace TagToImage
 {
     public partial class MainWindow : Window, INotifyPropertyChanged
     {
+        public static readonly string APPDATAFOLDER = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TagToImage");
+        public const string SW_VERSION = "1.0";
+        public const string SW_REVISION = "0";
+        // Appended to RootDirectory, so it starts with the path separator.
+        public static readonly string USERMANUALLOCATION = Path.DirectorySeparatorChar + "UserManual.pdf";
+        public static readonly RoutedCommand ClearTagListCommand = new RoutedCommand();
+
         private Configuration config;
         private ReaderManagement.Manager manager;
 
@@ -442,14 +448,14 @@ namespace TagToImage
 
         private void LF_LFreaderListChanged(object sender, LFReaderListChangedEventArgs e)
         {
-            if (e.action == ReaderListAction.ADD)
+            if (e.action == ReaderListAction.ReaderAdded)
             {
                 sensorItemList.Add(e.reader);
                 e.reader.SensorDataReceived += reader_SensorDataReceived;
             }
             // A remove event drops every sensor reader, not only the one in the event. Handlers
             // are detached before Clear so dropped readers no longer feed the chart.
-            if (e.action == ReaderListAction.REMOVE)
+            if (e.action == ReaderListAction.ReaderRemoved)
             {
                 foreach (var sensorReader in sensorItemList)
                 {
@@ -562,7 +568,7 @@ namespace TagToImage
 
         private void manager_readerListChanged(object sender, ReaderListChangedEventArgs e)
         {
-            if (e.action == ReaderListAction.ADD)
+            if (e.action == ReaderListAction.ReaderAdded)
             {
                 var reader = manager.GetReader(e.portName);
 

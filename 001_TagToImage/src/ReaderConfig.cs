@@ -120,7 +120,7 @@ namespace TagToImage
             set 
             { 
                 id = value;
-                NotifyPropertyChanged("ID");
+                NotifyPropertyChanged("Id");
             }
         }
 

@@ -427,12 +427,12 @@ namespace TagToImage
                     for (int j = 0; j < this.Reader.TagMemory.GetLength(1); j++)
                     {
                         this.TagMemory[i, j].Element = this.Reader.TagMemory[i, j];
-                        if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x00)// -> done
-                            this.TagMemory[i, j].Status = MemoryByteStatus.Read;
-                        else if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x01)// -> no answer
-                            this.TagMemory[i, j].Status = MemoryByteStatus.NotRead;
-                        else if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x02)// -> error
-                            this.TagMemory[i, j].Status = MemoryByteStatus.Error;
+                        if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x02)// -> read
+                            this.TagMemory[i, j].Status = MemoryByteStatus.ReadOk;
+                        else if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x01)// -> written
+                            this.TagMemory[i, j].Status = MemoryByteStatus.WriteOk;
+                        else if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x00)// -> error
+                            this.TagMemory[i, j].Status = MemoryByteStatus.ReadError;
                     }
                 }
             }
@@ -616,7 +616,7 @@ namespace TagToImage
         public int SearchMatchCount
         {
             get { return this.searchMatchCount; }
-            set { this.searchMatchCount = value; NotifyPropertyChanged("searchMatchCount"); }
+            set { this.searchMatchCount = value; NotifyPropertyChanged("SearchMatchCount"); }
         }
         private int searchMatchCount;
 
@@ -719,7 +719,7 @@ namespace TagToImage
                     {
                         for (int j = 0; j < this.TagMemory.GetLength(1); j++)
                         {
-                            this.TagMemory[i, j] = new TagMemoryItem(0, MemoryByteStatus.Nothing);
+                            this.TagMemory[i, j] = new TagMemoryItem(0, MemoryByteStatus.Default);
                         }
                     }
                 }

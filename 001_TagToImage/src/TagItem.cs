@@ -160,7 +160,7 @@ namespace TagToImage
                     {
                         // Every rebuild creates fresh items, so each byte's status restarts as
                         // Unknown.
-                        this.MemCollection[blockAddress, byteAddress] = new TagMemoryItem(memory[blockAddress, byteAddress], MemoryByteStatus.Unknown);
+                        this.MemCollection[blockAddress, byteAddress] = new TagMemoryItem(memory[blockAddress, byteAddress], MemoryByteStatus.Default);
                         if (memory[blockAddress, byteAddress] < 32) this.MemString += Convert.ToChar(0).ToString(); else this.MemString += Convert.ToChar(memory[blockAddress, byteAddress]).ToString();
                     }
                 }

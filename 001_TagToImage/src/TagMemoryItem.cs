@@ -73,7 +73,7 @@ namespace TagToImage
                 element = value;
                 // A new byte value makes the old status stale. Callers that know the real status
                 // must set it after Element.
-                Status = MemoryByteStatus.unknown;
+                Status = MemoryByteStatus.Default;
                 NotifyPropertyChanged("Element");
             }
         }

@@ -120,7 +120,9 @@ namespace ReaderManagement
 		ReadError,
 		ReadOk,
 		WriteError,
-		WriteOk
+		WriteOk,
+		Reading,
+		Erasing
 	}
 
 	public enum ReaderListAction

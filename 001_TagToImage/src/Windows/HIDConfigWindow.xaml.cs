@@ -252,7 +252,7 @@ namespace TagToImage.Windows
                     tempConfigs[p] = new HIDConfigPair();
                 }
                 // All 32 registers, 128..159, that is, 16 slots of command plus argument.
-                readerItem.Reader.ReadConfigRegisterMulti(new byte[] { 128, 129, 130, 131, 132, 133, 134, 135, 136, 137, 138, 139, 140, 141, 142, 
+                readerItem.Reader.ReadConfigRegister(new byte[] { 128, 129, 130, 131, 132, 133, 134, 135, 136, 137, 138, 139, 140, 141, 142, 
                     143, 144, 145, 146, 147, 148, 149, 150, 151, 152, 153, 154, 155, 156, 157, 158, 159 });
             }
             else { // HID Reader mode

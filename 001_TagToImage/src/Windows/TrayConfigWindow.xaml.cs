@@ -5,8 +5,6 @@ using Microsoft.Win32;
 using System.ComponentModel;
 using System.Windows;
 using System.Media;
-using TagToImage.MatrixProvider;
-using TagToImage.Output;
 
 namespace TagToImage.Windows
 {

@@ -25,7 +25,7 @@ namespace TagToImage.Windows
         {
             // Opens the link with the system's default handler. Setting Handled stops WPF from
             // also trying to navigate the window itself.
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri));
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
     }

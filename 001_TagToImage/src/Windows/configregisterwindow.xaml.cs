@@ -21,7 +21,7 @@ namespace TagToImage.Windows
             reader = readerItem.Reader;
             // The only place a row's text box is filled from the device is this handler. Read
             // results for any register reach the screen through this subscription.
-            reader.readConfigRegisterSuccessful += new ReadRegisterEventHandler(reader_readConfigRegisterSuccessful);
+            reader.readConfigRegisterSuccessful += reader_readConfigRegisterSuccessful;
         }
 
         /// <summary>
@@ -430,7 +430,7 @@ namespace TagToImage.Windows
         {
             // The list matches the rows of this window. Unlike the single Read buttons, rows are
             // not blanked first, so old values stay until a result replaces them.
-            reader.ReadConfigRegisterMulti(new byte[] { 
+            reader.ReadConfigRegister(new byte[] { 
                 0x00, 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x0A, 
                 0x0B, 0x0C, 0x0D, 0x0E, 0x0F });
         }
