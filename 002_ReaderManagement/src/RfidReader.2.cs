@@ -1125,7 +1125,7 @@ namespace ReaderManagement
 
             if (ok && FirmwareVersionGreaterOrEqualThan("2.06"))
             {
-                AddRequestToQueue(new Request("AT+R", RequestType.GetTagMemoryBunch));
+                AddRequestToQueue(new Request("AT+R\r\n", RequestType.GetTagMemoryBunch));
             }
             else
             {

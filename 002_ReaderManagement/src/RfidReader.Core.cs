@@ -1377,7 +1377,7 @@ public partial class RfidReader {
 
 	/// <summary>
 	/// The next whole line in the receive buffer, without its line end; null if none is complete.
-	/// A line with a length header runs on until its data is complete.
+	/// A line with a length header runs on until its data is complete; a CR its data ends with stays.
 	/// </summary>
 	private string TakeLine() {
 
@@ -1407,7 +1407,7 @@ public partial class RfidReader {
 
 		receiveBuffer.Remove(0, end + 1);
 
-		return buffer.Substring(0, end).TrimEnd('\r');
+		return buffer.Substring(0, searchFrom) + buffer.Substring(searchFrom, end - searchFrom).TrimEnd('\r');
 
 	}
 

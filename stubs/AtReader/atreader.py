@@ -8,6 +8,7 @@ mode is on, the tags in the field are reported as "+TAG=<uid>[,ANT=n][,RSSI=n][,
 
 Each command is a row of COMMANDS: a pattern and the method that answers it. Initial state comes
 from the arguments (see main); --silent makes a reader that reads everything and never answers.
+memory_settings_update.py adds the tag memory, register, settings and firmware update commands.
 """
 import argparse
 import os
@@ -16,6 +17,7 @@ import sys
 
 sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), ".."))
 import ptyserial  # noqa: E402
+import memory_settings_update  # noqa: E402
 
 # scan mode words in the order the reader reports them; numbered modes as the older firmware knows them
 SCAN_WORDS = ["AC", "ANT", "RSSI", "DATA", "SHORT", "TYPE", "TEMPERATURE", "BEEP"]
@@ -38,7 +40,7 @@ class Tag:
         self.temperature = 0
 
 
-class AtReader:
+class AtReader(memory_settings_update.MemorySettingsUpdate):
     def __init__(self, args):
         self.port = None
         self.serial = args.serial
@@ -56,6 +58,7 @@ class AtReader:
             uid, antenna, rssi = sighting.split(":")
             tag = self.tags.setdefault(uid, Tag(uid, args.blocks, args.block_size))
             tag.antennas[int(antenna)] = int(rssi)
+        self.init_memory_settings_update(args)
 
     # ---------- commands: (pattern, method); the method gets the match and returns the answer lines
     COMMANDS = [
@@ -161,7 +164,7 @@ class AtReader:
 
     # ---------- the line loop
     def answer(self, line):
-        for pattern, method in self.COMMANDS:
+        for pattern, method in self.COMMANDS + memory_settings_update.MemorySettingsUpdate.COMMANDS:
             m = re.fullmatch(pattern, line)
             if m:
                 return getattr(self, method)(m)
@@ -169,7 +172,7 @@ class AtReader:
 
     def run(self, port):
         self.port = port
-        for line in port.lines():
+        for line in self.at_lines(port):
             for answer in self.answer(line.strip()):
                 port.write(answer + "\r\n")
 
@@ -186,6 +189,7 @@ def main():
     parser.add_argument("--blocks", type=int, default=8)
     parser.add_argument("--block-size", type=int, default=4)
     parser.add_argument("--silent", action="store_true", help="never answer")
+    memory_settings_update.add_arguments(parser)
     args = parser.parse_args()
     reader = AtReader(args)
     if args.silent:
