@@ -11,30 +11,6 @@ namespace ReaderManagement.LowLevelService {
         /// <summary>
         /// 低位サービスへの接続を初期化
         /// </summary>
-        public LowLevelServiceClient(System.ServiceModel.InstanceContext callbackInstance) : 
-                base(callbackInstance) {
-        }
-        /// <summary>
-        /// 低位サービスへの接続を初期化
-        /// </summary>
-        public LowLevelServiceClient(System.ServiceModel.InstanceContext callbackInstance, string endpointConfigurationName) : 
-                base(callbackInstance, endpointConfigurationName) {
-        }
-        /// <summary>
-        /// 低位サービスへの接続を初期化
-        /// </summary>
-        public LowLevelServiceClient(System.ServiceModel.InstanceContext callbackInstance, string endpointConfigurationName, string remoteAddress) : 
-                base(callbackInstance, endpointConfigurationName, remoteAddress) {
-        }
-        /// <summary>
-        /// 低位サービスへの接続を初期化
-        /// </summary>
-        public LowLevelServiceClient(System.ServiceModel.InstanceContext callbackInstance, string endpointConfigurationName, System.ServiceModel.EndpointAddress remoteAddress) : 
-                base(callbackInstance, endpointConfigurationName, remoteAddress) {
-        }
-        /// <summary>
-        /// 低位サービスへの接続を初期化
-        /// </summary>
         public LowLevelServiceClient(System.ServiceModel.InstanceContext callbackInstance, System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(callbackInstance, binding, remoteAddress) {
         }
