@@ -19,6 +19,10 @@ namespace ReaderManagement
 		#region Network-Definition
 		#region fields
 		private const String WCFSERVICENAME = "fpOpenConnector-service";
+		/// <summary>
+		/// Address of the local low-level service.
+		/// </summary>
+		public static String WcfServiceAddress = "net.tcp://localhost/LowLevelService";
 
 		private SynchronizationContext context;
 		private Manager myManager;
@@ -45,12 +49,10 @@ namespace ReaderManagement
 		#region Konstruktoren - Instanzmethoden
 		#region public
 		#region constructors
-		/// <summary>
-		/// The manager argument is not stored; MyManager stays null until it is set.
-		/// </summary>
 		public NetworkManager(SynchronizationContext context, Manager manager)
 		{
 			this.context = context;
+			MyManager = manager;
 		}
 		#endregion
 
@@ -582,7 +584,7 @@ namespace ReaderManagement
 			try
 			{
 				myWcfCallbacks = new WcfCallbacks(context);
-				myLowLevelServiceClient = new LowLevelServiceClient(new InstanceContext(myWcfCallbacks));
+				myLowLevelServiceClient = new LowLevelServiceClient(new InstanceContext(myWcfCallbacks), new NetTcpBinding(), new EndpointAddress(WcfServiceAddress));
 			}
 			catch (Exception ex)
 			{
