@@ -8,6 +8,8 @@ mode is on, the tags in the field are reported as "+TAG=<uid>[,ANT=n][,RSSI=n][,
 
 Each command is a row of COMMANDS: a pattern and the method that answers it. Initial state comes
 from the arguments (see main); --silent makes a reader that reads everything and never answers.
+memory_settings_update.py adds the tag memory, register, settings and firmware update commands.
+battery_log.py adds the battery, tag log, staged write, clock, display and ISO 14443A commands.
 """
 import argparse
 import os
@@ -16,6 +18,7 @@ import sys
 
 sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), ".."))
 import ptyserial  # noqa: E402
+import memory_settings_update  # noqa: E402
 from battery_log import BatteryLog  # noqa: E402
 
 # scan mode words in the order the reader reports them; numbered modes as the older firmware knows them
@@ -39,7 +42,7 @@ class Tag:
         self.temperature = 0
 
 
-class AtReader(BatteryLog):
+class AtReader(memory_settings_update.MemorySettingsUpdate, BatteryLog):
     def __init__(self, args):
         self.port = None
         self.serial = args.serial
@@ -57,6 +60,7 @@ class AtReader(BatteryLog):
             uid, antenna, rssi = sighting.split(":")
             tag = self.tags.setdefault(uid, Tag(uid, args.blocks, args.block_size))
             tag.antennas[int(antenna)] = int(rssi)
+        self.init_memory_settings_update(args)
         self.setup_battery_log()
 
     # ---------- commands: (pattern, method); the method gets the match and returns the answer lines
@@ -163,7 +167,7 @@ class AtReader(BatteryLog):
 
     # ---------- the line loop
     def answer(self, line):
-        for pattern, method in self.COMMANDS:
+        for pattern, method in self.COMMANDS + memory_settings_update.MemorySettingsUpdate.COMMANDS:
             m = re.fullmatch(pattern, line)
             if m:
                 return getattr(self, method)(m)
@@ -171,7 +175,7 @@ class AtReader(BatteryLog):
 
     def run(self, port):
         self.port = port
-        for line in port.lines():
+        for line in self.at_lines(port):
             answers = self.answer(line.strip())
             self.log_reported(answers)
             for answer in answers:
@@ -190,6 +194,7 @@ def main():
     parser.add_argument("--blocks", type=int, default=8)
     parser.add_argument("--block-size", type=int, default=4)
     parser.add_argument("--silent", action="store_true", help="never answer")
+    memory_settings_update.add_arguments(parser)
     args = parser.parse_args()
     reader = AtReader(args)
     if args.silent:

@@ -120,11 +120,7 @@ class BatteryLog:
 
     # ---------- staged write: the header ends in a bare CR, the raw content follows
     def set_prepared(self, m):
-        length = int(m.group(2))
-        while len(self.port.buffer) < length:
-            self.port.buffer += self.port.read()
-        data, self.port.buffer = self.port.buffer[:length], self.port.buffer[length:]
-        self.prepared = (int(m.group(1)), data)
+        self.prepared = (int(m.group(1)), self.take_raw(int(m.group(2))))
         return ["OK"]
 
     def get_prepared(self, m):
