@@ -8,11 +8,14 @@ mode is on, the tags in the field are reported as "+TAG=<uid>[,ANT=n][,RSSI=n][,
 
 Each command is a row of COMMANDS: a pattern and the method that answers it. Initial state comes
 from the arguments (see main); --silent makes a reader that reads everything and never answers.
+Tags enter and leave the field by lines on standard input: "add UID ANTENNA RSSI", "remove UID ANTENNA";
+in a scan mode with ANT, a tag that leaves an antenna is reported as "-TAG=<uid>,ANT=n".
 """
 import argparse
 import os
 import re
 import sys
+import threading
 
 sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), ".."))
 import ptyserial  # noqa: E402
@@ -41,6 +44,7 @@ class Tag:
 class AtReader:
     def __init__(self, args):
         self.port = None
+        self.lock = threading.Lock()
         self.serial = args.serial
         self.firmware = args.firmware
         self.build = args.build
@@ -52,6 +56,8 @@ class AtReader:
         self.hf_power = 0
         self.iso_modes = ["15"]
         self.tags = {}
+        self.blocks = args.blocks
+        self.block_size = args.block_size
         for sighting in args.tag:
             uid, antenna, rssi = sighting.split(":")
             tag = self.tags.setdefault(uid, Tag(uid, args.blocks, args.block_size))
@@ -138,16 +144,19 @@ class AtReader:
         return ["OK"]
 
     # ---------- scan mode reports
-    def scan_reports(self):
+    def scan_reports(self, tags=None, antenna=None):
+        """Reports of the tags (all by default) at the antenna (all by default); none while scan is off."""
         if self.scan is None:
             return []
         lines = []
-        for tag in self.tags.values():
+        for tag in (tags if tags is not None else self.tags.values()):
             sightings = sorted(tag.antennas.items()) if "ANT" in self.scan else [(None, max(tag.antennas.values()))]
-            for antenna, rssi in sightings:
+            for number, rssi in sightings:
+                if antenna is not None and number is not None and number != antenna:
+                    continue
                 line = "+TAG=" + tag.uid
-                if antenna is not None:
-                    line += ",ANT=%d" % antenna
+                if number is not None:
+                    line += ",ANT=%d" % number
                 if "RSSI" in self.scan:
                     line += ",RSSI=%d" % rssi
                 if "TYPE" in self.scan:
@@ -159,6 +168,29 @@ class AtReader:
                 lines.append(line)
         return lines
 
+    # ---------- tags entering and leaving the field (standard input)
+    def field(self, line):
+        words = line.split()
+        if len(words) == 4 and words[0] == "add":
+            tag = self.tags.setdefault(words[1], Tag(words[1], self.blocks, self.block_size))
+            tag.antennas[int(words[2])] = int(words[3])
+            return self.scan_reports([tag], int(words[2]))
+        if len(words) == 3 and words[0] == "remove" and words[1] in self.tags:
+            tag = self.tags[words[1]]
+            tag.antennas.pop(int(words[2]), None)
+            if not tag.antennas:
+                del self.tags[words[1]]
+            if self.scan is None or ("ANT" not in self.scan and tag.antennas):
+                return []
+            return ["-TAG=" + tag.uid + (",ANT=" + words[2] if "ANT" in self.scan else "")]
+        return []
+
+    def watch_field(self):
+        for line in sys.stdin:
+            with self.lock:
+                for report in self.field(line):
+                    self.port.write(report + "\r\n")
+
     # ---------- the line loop
     def answer(self, line):
         for pattern, method in self.COMMANDS:
@@ -169,9 +201,11 @@ class AtReader:
 
     def run(self, port):
         self.port = port
+        threading.Thread(target=self.watch_field, daemon=True).start()
         for line in port.lines():
-            for answer in self.answer(line.strip()):
-                port.write(answer + "\r\n")
+            with self.lock:
+                for answer in self.answer(line.strip()):
+                    port.write(answer + "\r\n")
 
 
 def main():

@@ -110,6 +110,44 @@ namespace ReaderManagement.Tests
         }
 
         [Fact]
+        public void HoldTagModeKeepsTagsThatLeaveAndHidesThemOnRequest()
+        {
+            using var standIn = new StandIn("AtReader/atreader.py", "--antennas", "2", "--tag", Uid1 + ":1:5");
+            var reader = Open(standIn);
+            var events = new List<(TagListAction, string)>();
+            var raised = new SemaphoreSlim(0);
+            reader.tagChanged += (s, e) => { lock (events) events.Add((e.Action, e.Tag.Uid)); raised.Release(); };
+            void Next(int count) { for (int i = 0; i < count; i++) Assert.True(raised.Wait(TimeSpan.FromSeconds(5)), "tagChanged missing"); }
+
+            reader.ChangeScanMode(true, true, true, false, false, false, false);
+            Next(1);
+            standIn.Send("remove " + Uid1 + " 1");
+            Next(1);                                         // left the field: removed
+            reader.StartHoldTagMode();
+            standIn.Send("add " + Uid1 + " 1 5");
+            Next(1);
+            standIn.Send("remove " + Uid1 + " 1");          // held: no event
+            standIn.Send("add " + Uid2 + " 2 3");
+            Next(1);
+            Assert.Equal(new[] { Uid1, Uid2 }, reader.GetTagList().Select(t => t.Uid).OrderBy(u => u));
+
+            reader.StopDemo();                               // hidden, still held
+            Next(2);
+            Assert.Empty(reader.GetTagList());
+            reader.StartDemo();
+            Next(2);
+            reader.HoldTagModeRemoveAllTags();
+            Next(2);
+            Assert.Empty(reader.GetTagList());
+
+            var A = TagListAction.TagAdded;
+            var R = TagListAction.TagRemoved;
+            Assert.Equal(new[] { A, R, A, A, R, R, A, A, R, R }, events.Select(e => e.Item1));
+            Assert.Equal(Uid2, events[3].Item2);
+            reader.CloseSerialPort();
+        }
+
+        [Fact]
         public void ErrorAnswerRaisesTheFailureEvent()
         {
             // no tag in the field: AT+S answers ERROR

@@ -28,6 +28,15 @@ namespace ReaderManagement.Tests
             PortName = first.Substring("PORT ".Length);
         }
 
+        /// <summary>
+        /// A line to the stand-in's standard input (for the stand-ins that take one).
+        /// </summary>
+        public void Send(string line)
+        {
+            process.StandardInput.WriteLine(line);
+            process.StandardInput.Flush();
+        }
+
         public static string RepoRoot
         {
             get
