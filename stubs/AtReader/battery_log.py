@@ -3,8 +3,8 @@ its own state the commands for the battery (charger and fuel gauge), the tag log
 the staged write, the clock, the display, and ISO 14443A (select, transceive, reflect, challenge).
 
 AtReader takes these rows into its COMMANDS and calls setup_battery_log() and log_reported().
-Tags whose UID is not 16 hex digits (4, 7 or 10 bytes) are ISO 14443A tags with 4-byte pages; they
-answer READ (30 page: 16 bytes from that page on) and WRITE (A2 page 4 bytes: ACK 0A).
+ISO 14443A tags (UIDs of 4, 7 or 10 bytes) have 4-byte pages; they answer READ (30 page: 16 bytes
+from that page on) and WRITE (A2 page 4 bytes: ACK 0A).
 """
 import datetime
 import os
@@ -51,9 +51,6 @@ class BatteryLog:
         self.prepared = None    # (position, bytes)
         self.display = ""
         self.selected = None
-        for tag in self.tags.values():
-            if len(tag.uid) != 16:
-                tag.type = "ISO14443A"
 
     # ---------- battery
     def charging(self):
