@@ -45,6 +45,26 @@ namespace ReaderManagement.Tests
         }
 
         [Fact]
+        public void InitializeReaderQueriesTheStartUpState()
+        {
+            using var standIn = new StandIn("AtReader/atreader.py", "--serial", "4711", "--antennas", "4");
+            var reader = Open(standIn);
+            var isoModes = new ManualResetEventSlim();
+            reader.updateIsoModesSuccessful += (s, e) => isoModes.Set();
+
+            reader.InitializeReader();
+
+            Wait(isoModes, "updateIsoModesSuccessful");         // the last of the start-up queries
+            Assert.Equal("4711", reader.SerialNumber);
+            Assert.Equal(4, reader.AntennaeCount);
+            Assert.Equal(ScanModeFlags.Disable, reader.ScanModeF);
+            Assert.Equal(1, reader.HfFieldStatus);
+            Assert.Equal(new[] { true, false, false }, reader.IsoModes);
+            Assert.True(reader.IsoselectEnabled);
+            reader.CloseSerialPort();
+        }
+
+        [Fact]
         public void InventoryListsTheTagsWithAntennasAndRssi()
         {
             using var standIn = new StandIn("AtReader/atreader.py", TwoTags);
