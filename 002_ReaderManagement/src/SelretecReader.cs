@@ -17,8 +17,8 @@ namespace ReaderManagement
     /// Between the answers the reader reports "+TAG=&lt;uid&gt;,&lt;antenna&gt;" again and again while
     /// a tag is in an antenna's field, and "-TAG=&lt;uid&gt;,&lt;antenna&gt;" once when it has left.
     /// The power level is byte 2 of register 3, the count of output channels byte 1 of register 15.
-    /// Hold-tag mode keeps the tags that leave the field; in it, tags are reported only while demo
-    /// (show tags) is on.
+    /// Hold-tag and demo modes are RfidReader's: hold-tag mode keeps the tags that leave the field,
+    /// and in it StopDemo hides the tags and StartDemo shows them again.
     /// </summary>
     public class SelretecReader
     {
@@ -33,7 +33,7 @@ namespace ReaderManagement
 
         private List<RfidTag> tagList = new List<RfidTag>();
         private bool demoMode;
-        private bool showTags;
+        private bool showTags = true;
         private object demoModeLock = new object();
         #endregion
 
@@ -93,24 +93,37 @@ namespace ReaderManagement
             this.SetConfigRegister(15, 1, (byte)channels);
         }
 
+        /// <summary>
+        /// Hold tag mode: tags stay in the list when the reader no longer sees them.
+        /// </summary>
         public void StartHoldTagMode()
         {
-            lock (this.demoModeLock)
+            lock (this.tagList)
             {
-                this.demoMode = true;
+                lock (this.demoModeLock)
+                {
+                    this.demoMode = true;
+                    this.showTags = true;
+                }
             }
         }
 
         public void StopHoldTagMode()
         {
-            lock (this.demoModeLock)
+            lock (this.tagList)
             {
-                this.demoMode = false;
+                lock (this.demoModeLock)
+                {
+                    if (this.demoMode && !this.showTags)
+                        this.RaiseForAllTags(TagListAction.TagAdded);
+                    this.demoMode = false;
+                    this.showTags = true;
+                }
             }
         }
 
         /// <summary>
-        /// Shows the tags held so far and those that come.
+        /// Shows the held tags again.
         /// </summary>
         public void StartDemo()
         {
@@ -118,35 +131,41 @@ namespace ReaderManagement
             {
                 lock (this.demoModeLock)
                 {
+                    if (!this.showTags)
+                        this.RaiseForAllTags(TagListAction.TagAdded);
                     this.showTags = true;
                 }
-                foreach (RfidTag tag in this.tagList)
-                {
-                    this.OnTagChanged(new TagChangedEventArgs(TagListAction.TagAdded, tag.Clone() as RfidTag));
-                }
-            }
-        }
-
-        public void StopDemo()
-        {
-            lock (this.demoModeLock)
-            {
-                this.showTags = false;
             }
         }
 
         /// <summary>
-        /// Drops every tag, each with a removal event.
+        /// Hides the held tags; they stay in the list.
+        /// </summary>
+        public void StopDemo()
+        {
+            lock (this.tagList)
+            {
+                lock (this.demoModeLock)
+                {
+                    if (this.showTags)
+                        this.RaiseForAllTags(TagListAction.TagRemoved);
+                    this.showTags = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Drops every held tag.
         /// </summary>
         public void HoldTagModeRemoveAllTags()
         {
             lock (this.tagList)
             {
-                foreach (RfidTag tag in this.tagList)
+                lock (this.demoModeLock)
                 {
-                    this.OnTagChanged(new TagChangedEventArgs(TagListAction.TagRemoved, tag.Clone() as RfidTag));
+                    this.RaiseForAllTags(TagListAction.TagRemoved);
+                    this.tagList.Clear();
                 }
-                this.tagList.Clear();
             }
         }
         #endregion
@@ -307,6 +326,21 @@ namespace ReaderManagement
                 }
             }
         }
+
+        private void RaiseForAllTags(TagListAction action)
+        {
+            foreach (RfidTag tag in this.tagList)
+            {
+                RfidTag clone = tag.Clone() as RfidTag;
+                this.context.Post(delegate(object innerArgs)
+                {
+                    if (this.tagChanged != null)
+                    {
+                        this.tagChanged(this, new TagChangedEventArgs(action, clone));
+                    }
+                }, null);
+            }
+        }
         #endregion
 
         #region events
@@ -321,7 +355,7 @@ namespace ReaderManagement
         public event EventHandler resetRFControllerError;
 
         /// <summary>
-        /// In hold-tag mode tags are reported only while demo is on.
+        /// Nothing is reported while hold-tag mode hides the tags (StopDemo).
         /// </summary>
         protected virtual void OnTagChanged(TagChangedEventArgs e)
         {

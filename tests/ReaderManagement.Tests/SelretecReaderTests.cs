@@ -1,0 +1,79 @@
+using System.Collections.Concurrent;
+using Xunit;
+
+namespace ReaderManagement.Tests
+{
+	/// <summary>
+	/// SelretecReader on its stand-in (stubs/Selretec); events through the default context.
+	/// </summary>
+	public class SelretecReaderTests
+	{
+		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(3);
+
+		public SelretecReaderTests()
+		{
+			SynchronizationContext.SetSynchronizationContext(null);
+		}
+
+		private static T Next<T>(BlockingCollection<T> events)
+		{
+			Assert.True(events.TryTake(out var e, Wait), "no event");
+			return e;
+		}
+
+		[Fact]
+		public void PowerAndOutputChannelsAreSetAndReadBack()
+		{
+			using var device = new StandIn("Selretec/selretec.py");
+			var reader = new SelretecReader(device.PortName);
+			var set = new BlockingCollection<CFGRegEventArgs>();
+			var get = new BlockingCollection<CFGRegEventArgs>();
+			var resets = new BlockingCollection<bool>();
+			reader.setConfigRegisterAnswer += (s, e) => set.Add(e);
+			reader.getConfigRegisterAnswer += (s, e) => get.Add(e);
+			reader.resetRFControllerOK += (s, e) => resets.Add(true);
+			reader.resetRFControllerError += (s, e) => resets.Add(false);
+
+			reader.SetPowerLevel(5);
+			var answer = Next(set);
+			Assert.True(answer.Success);
+			Assert.Equal(3, answer.RegNbr);
+			Assert.Equal(5, answer.Content[2]);
+			Assert.True(Next(resets));
+			reader.SetOutputChannels(4);
+			Assert.Equal(4, Next(set).Content[1]);
+
+			reader.ReadConfigRegister(3);
+			reader.ReadConfigRegister(15);
+			reader.ReadConfigRegister(0x20);
+			var read = new[] { Next(get), Next(get), Next(get) }.ToDictionary(e => e.RegNbr);
+			Assert.Equal(5, read[3].Content[2]);
+			Assert.Equal(4, read[15].Content[1]);
+			Assert.False(read[0x20].Success);
+			reader.CloseSerialPort();
+		}
+
+		[Fact]
+		public void TagsArriveThroughTagChangedAndHoldTagModeHidesThemUntilDemo()
+		{
+			using var device = new StandIn("Selretec/selretec.py", "E004010000000001:1", "E004010000000002:2");
+			var reader = new SelretecReader(device.PortName);
+			var tags = new BlockingCollection<TagChangedEventArgs>();
+			reader.tagChanged += (s, e) => tags.Add(e);
+			var seen = new[] { Next(tags), Next(tags) }.OrderBy(e => e.Tag.Uid).ToArray();
+			Assert.All(seen, e => Assert.Equal(TagListAction.TagAdded, e.Action));
+			Assert.Equal("E004010000000001", seen[0].Tag.Uid);
+			Assert.Equal(1, seen[0].Tag.AntennaList.Single().AntennaNumber);
+			Assert.Equal(2, seen[1].Tag.AntennaList.Single().AntennaNumber);
+
+			reader.StartHoldTagMode();
+			reader.StopDemo();
+			Assert.Equal(TagListAction.TagRemoved, Next(tags).Action);
+			Assert.Equal(TagListAction.TagRemoved, Next(tags).Action);
+			reader.StartDemo();
+			Assert.Equal(TagListAction.TagAdded, Next(tags).Action);
+			Assert.Equal(TagListAction.TagAdded, Next(tags).Action);
+			reader.CloseSerialPort();
+		}
+	}
+}
