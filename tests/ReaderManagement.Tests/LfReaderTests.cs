@@ -15,6 +15,34 @@ namespace ReaderManagement.Tests
 			SynchronizationContext.SetSynchronizationContext(null);
 		}
 
+		private static T Next<T>(BlockingCollection<T> events)
+		{
+			Assert.True(events.TryTake(out var e, Wait), "no event");
+			return e;
+		}
+
+		[Fact]
+		public void ScanFindsTheSensorReaderWhoseReadingsArrive()
+		{
+			using var at = new StandIn("AtReader/atreader.py");
+			using var sensor = new StandIn("LFSensor/lfsensor.py", "45.5", "21.3");
+			var manager = new Manager(Path.Combine(Path.GetTempPath(), "LfReaderTests" + Guid.NewGuid().ToString("N")), false);
+			manager.PortNames = () => new[] { at.PortName, sensor.PortName };
+			var readers = new BlockingCollection<LFReaderListChangedEventArgs>();
+			manager.LF.LFreaderListChanged += (s, e) => readers.Add(e);
+
+			Assert.True(manager.LF.ScanOnce());
+			var added = Next(readers);
+			Assert.Equal((ReaderListAction.ReaderAdded, sensor.PortName), (added.action, added.reader.PortName));
+			var data = new BlockingCollection<SensorDataReceivedEventArgs>();
+			added.reader.SensorDataReceived += (s, e) => data.Add(e);
+			var reading = Next(data);
+			Assert.Equal((45.5, 21.3), (reading.Hum, reading.Temp));
+
+			manager.LF.RemoveReader();
+			Assert.Equal(ReaderListAction.ReaderRemoved, Next(readers).action);
+		}
+
 		[Fact]
 		public void UnreadableSensorGivesMinValue()
 		{
