@@ -4,16 +4,12 @@ using Xunit;
 namespace ReaderManagement.Tests
 {
 	/// <summary>
-	/// The LF sensor reader on its stand-in (stubs/LFSensor); events through the default context.
+	/// The LF sensor reader on its stand-in (stubs/LFSensor); events through the default context
+	/// (xunit's is set aside in each test).
 	/// </summary>
 	public class LfReaderTests
 	{
 		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(3);
-
-		public LfReaderTests()
-		{
-			SynchronizationContext.SetSynchronizationContext(null);
-		}
 
 		private static T Next<T>(BlockingCollection<T> events)
 		{
@@ -24,6 +20,7 @@ namespace ReaderManagement.Tests
 		[Fact]
 		public void ScanFindsTheSensorReaderWhoseReadingsArrive()
 		{
+			SynchronizationContext.SetSynchronizationContext(null);
 			using var at = new StandIn("AtReader/atreader.py");
 			using var sensor = new StandIn("LFSensor/lfsensor.py", "45.5", "21.3");
 			var manager = new Manager(Path.Combine(Path.GetTempPath(), "LfReaderTests" + Guid.NewGuid().ToString("N")), false);
@@ -46,6 +43,7 @@ namespace ReaderManagement.Tests
 		[Fact]
 		public void UnreadableSensorGivesMinValue()
 		{
+			SynchronizationContext.SetSynchronizationContext(null);
 			using var device = new StandIn("LFSensor/lfsensor.py");
 			var reader = new RfidReaderTI_LF_MDR2(device.PortName);
 			var data = new BlockingCollection<SensorDataReceivedEventArgs>();

@@ -5,17 +5,12 @@ namespace ReaderManagement.Tests
 {
 	/// <summary>
 	/// The Manager with test readers and with stand-in readers on the ports it is given to probe;
-	/// events through the default context.
+	/// events through the default context (xunit's is set aside in each test).
 	/// </summary>
 	public class ManagerTests : IDisposable
 	{
 		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 		private readonly string folder = Path.Combine(Path.GetTempPath(), "ManagerTests" + Guid.NewGuid().ToString("N"));
-
-		public ManagerTests()
-		{
-			SynchronizationContext.SetSynchronizationContext(null);
-		}
 
 		public void Dispose()
 		{
@@ -32,6 +27,7 @@ namespace ReaderManagement.Tests
 		[Fact]
 		public void TestReaderArrivesAndBringsItsTagOnTheConfiguredAntennas()
 		{
+			SynchronizationContext.SetSynchronizationContext(null);
 			var manager = new Manager(folder, false);
 			var readers = new BlockingCollection<ReaderListChangedEventArgs>();
 			manager.readerListChanged += (s, e) => readers.Add(e);
@@ -55,6 +51,7 @@ namespace ReaderManagement.Tests
 		[Fact]
 		public void WrittenCatalogueIsReadBackByANewManager()
 		{
+			SynchronizationContext.SetSynchronizationContext(null);
 			var manager = new Manager(folder, false);
 			manager.ClearReaderTypesList();
 			manager.AddReaderType(new ReaderType("Desk reader", "FW 2.07", true, false, true));
@@ -67,6 +64,7 @@ namespace ReaderManagement.Tests
 		[Fact]
 		public void ScanAddsTheReadersTheCatalogueNamesAndDropsThoseWhosePortIsGone()
 		{
+			SynchronizationContext.SetSynchronizationContext(null);
 			using var at = new StandIn("AtReader/atreader.py");
 			using var selretec = new StandIn("Selretec/selretec.py");
 			var manager = new Manager(folder, false);
@@ -104,6 +102,7 @@ namespace ReaderManagement.Tests
 		[Fact]
 		public void RemoveReaderDropsAndAnnouncesTheReader()
 		{
+			SynchronizationContext.SetSynchronizationContext(null);
 			var manager = new Manager(folder, false);
 			var removed = new BlockingCollection<string>();
 			manager.readerListChanged += (s, e) =>

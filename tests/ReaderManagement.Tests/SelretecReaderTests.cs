@@ -4,16 +4,12 @@ using Xunit;
 namespace ReaderManagement.Tests
 {
 	/// <summary>
-	/// SelretecReader on its stand-in (stubs/Selretec); events through the default context.
+	/// SelretecReader on its stand-in (stubs/Selretec); events through the default context
+	/// (xunit's is set aside in each test).
 	/// </summary>
 	public class SelretecReaderTests
 	{
 		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(3);
-
-		public SelretecReaderTests()
-		{
-			SynchronizationContext.SetSynchronizationContext(null);
-		}
 
 		private static T Next<T>(BlockingCollection<T> events)
 		{
@@ -24,6 +20,7 @@ namespace ReaderManagement.Tests
 		[Fact]
 		public void PowerAndOutputChannelsAreSetAndReadBack()
 		{
+			SynchronizationContext.SetSynchronizationContext(null);
 			using var device = new StandIn("Selretec/selretec.py");
 			var reader = new SelretecReader(device.PortName);
 			var set = new BlockingCollection<CFGRegEventArgs>();
@@ -56,6 +53,7 @@ namespace ReaderManagement.Tests
 		[Fact]
 		public void TagsArriveThroughTagChangedAndHoldTagModeHidesThemUntilDemo()
 		{
+			SynchronizationContext.SetSynchronizationContext(null);
 			using var device = new StandIn("Selretec/selretec.py", "E004010000000001:1", "E004010000000002:2");
 			var reader = new SelretecReader(device.PortName);
 			var tags = new BlockingCollection<TagChangedEventArgs>();
