@@ -37,6 +37,7 @@ namespace ReaderManagement
 		private System.Timers.Timer autoScanTimer;
 		private int testReaderCount;
 		private bool networkReaderSupport;
+		private NetworkManager networkManager;
 
 		/// <summary>
 		/// One port is probed at a time, by this manager's scan or by LF's.
@@ -83,8 +84,12 @@ namespace ReaderManagement
 			autoScanTimer.AutoReset = true;
 
 			#region network readers
-			// The network readers (NetworkManager, with this manager's context) join here when
-			// networkReaderSupport is true.
+			if (networkReaderSupport)
+			{
+				networkManager = new NetworkManager(context, this);
+				networkManager.readerListChanged += new ReaderListChangedEventHandler(networkManager_readerListChanged);
+				networkManager.StartWcfCommunication();
+			}
 			#endregion
 		}
 		#endregion
@@ -361,8 +366,16 @@ namespace ReaderManagement
 				{
 					return reader;
 				}
-				return null;
+				return networkManager == null ? null : networkManager.GetReader(portName);
 			}
+		}
+
+		/// <summary>
+		/// Network readers reach the listeners like the local ones.
+		/// </summary>
+		void networkManager_readerListChanged(object sender, ReaderListChangedEventArgs e)
+		{
+			OnReaderListChanged(e);
 		}
 
 		private List<RfidReader> GetLocalReaders()
