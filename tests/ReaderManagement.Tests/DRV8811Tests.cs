@@ -50,7 +50,7 @@ namespace ReaderManagement.Tests
 			drv.StartMoveSteps();
 
 			Assert.True(await moved.Task.WaitAsync(TimeSpan.FromSeconds(3)));
-			Assert.Equal(300, BoardState(statePath, s => true).GetProperty("position").GetInt32());
+			Assert.Equal(300, BoardState(statePath, s => s.GetProperty("position").GetInt32() == 300).GetProperty("position").GetInt32());
 			drv.CloseSerialPort();
 		}
 
