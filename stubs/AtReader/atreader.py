@@ -11,6 +11,7 @@ from the arguments (see main); --silent makes a reader that reads everything and
 Tags enter and leave the field by lines on standard input: "add UID ANTENNA RSSI", "remove UID ANTENNA";
 in a scan mode with ANT, a tag that leaves an antenna is reported as "-TAG=<uid>,ANT=n".
 memory_settings_update.py adds the tag memory, register, settings and firmware update commands.
+battery_log.py adds the battery, tag log, staged write, clock, display and ISO 14443A commands.
 """
 import argparse
 import os
@@ -21,6 +22,7 @@ import threading
 sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), ".."))
 import ptyserial  # noqa: E402
 import memory_settings_update  # noqa: E402
+from battery_log import BatteryLog  # noqa: E402
 
 # scan mode words in the order the reader reports them; numbered modes as the older firmware knows them
 SCAN_WORDS = ["AC", "ANT", "RSSI", "DATA", "SHORT", "TYPE", "TEMPERATURE", "BEEP"]
@@ -39,11 +41,11 @@ class Tag:
         self.dsfid = 0
         self.afi = 0
         self.ic = 0
-        self.type = "ISO15693"
+        self.type = "ISO15693" if len(uid) == 16 else "ISO14443A"  # 4-, 7- or 10-byte UIDs are ISO 14443A
         self.temperature = 0
 
 
-class AtReader(memory_settings_update.MemorySettingsUpdate):
+class AtReader(memory_settings_update.MemorySettingsUpdate, BatteryLog):
     def __init__(self, args):
         self.port = None
         self.lock = threading.Lock()
@@ -65,6 +67,7 @@ class AtReader(memory_settings_update.MemorySettingsUpdate):
             tag = self.tags.setdefault(uid, Tag(uid, args.blocks, args.block_size))
             tag.antennas[int(antenna)] = int(rssi)
         self.init_memory_settings_update(args)
+        self.setup_battery_log()
 
     # ---------- commands: (pattern, method); the method gets the match and returns the answer lines
     COMMANDS = [
@@ -79,7 +82,7 @@ class AtReader(memory_settings_update.MemorySettingsUpdate):
         (r"AT\+RF=([01])", "set_hf_field"),
         (r"AT\+ISOSEL\?", "get_iso_modes"),
         (r"AT\+ISOSEL=(.*)", "set_iso_modes"),
-    ]
+    ] + BatteryLog.COMMANDS
 
     def info(self, m):
         return ["S/N " + self.serial, "FW %s, Build %s, %s" % (self.firmware, self.build, self.date), "OK"]
@@ -191,7 +194,9 @@ class AtReader(memory_settings_update.MemorySettingsUpdate):
     def watch_field(self):
         for line in sys.stdin:
             with self.lock:
-                for report in self.field(line):
+                reports = self.field(line)
+                self.log_reported(reports)
+                for report in reports:
                     self.port.write(report + "\r\n")
 
     # ---------- the line loop
@@ -207,7 +212,9 @@ class AtReader(memory_settings_update.MemorySettingsUpdate):
         threading.Thread(target=self.watch_field, daemon=True).start()
         for line in self.at_lines(port):
             with self.lock:
-                for answer in self.answer(line.strip()):
+                answers = self.answer(line.strip())
+                self.log_reported(answers)
+                for answer in answers:
                     port.write(answer + "\r\n")
 
 
