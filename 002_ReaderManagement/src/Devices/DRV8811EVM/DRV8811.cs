@@ -1206,7 +1206,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 		/// <summary>
 		/// Worker loop. It waits while the queue is empty, takes one request, builds its content
 		/// and writes it. After a write it waits 100 ms, with awaitResponseLock released so the reply
-		/// can be parsed, then moves straight on to the next request without waiting for the reply.
+		/// can be parsed, then moves on to the next request; a reply later than that is discarded.
 		/// </summary>
 		protected void SendRequest(object obj)
 		{
@@ -1252,6 +1252,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 						// handler.
 						AwaitResponse = true;
 						Monitor.Wait(awaitResponseLock, 100);
+						AwaitResponse = false;
 						continue;
 					}
 					catch (Exception exc)
