@@ -345,6 +345,8 @@ namespace ReaderManagement
 
 					// Removes the "RR" prefix that the regex check in the caller guarantees.
 					rfidReader.SerialNumber = args.sControlUnit.Substring(2);
+					// The reader list and GetReader name the reader by its control unit.
+					rfidReader.PortName = args.sControlUnit;
 
 					NetworkReader.Add(args.sControlUnit, rfidReader);
 					OnReaderListChanged(new ReaderListChangedEventArgs(args.sControlUnit, ReaderListAction.ReaderAdded, false));

@@ -300,6 +300,8 @@ public partial class RfidReader {
 
 		get { return portName; }
 
+		internal set { portName = value; }
+
 	}
 
 	/// <summary>
