@@ -1,7 +1,8 @@
 """Stand-in for the Selretec dual-antenna reader (a serial reader; see SelretecReader.cs).
 
 Keeps 16 config registers of 14 bytes each (power level in register 3 byte 2, output channels
-in register 15 byte 1) and the tags in its antennas' fields, given as arguments "UID:ANTENNA".
+in register 15 byte 1) and the tags in its antennas' fields: each line "UID:ANTENNA" on its standard
+input puts a tag in a field.
 Lines end in CR LF; numbers are two hex digits:
   ATI              -> "Selretec dual antenna reader", OK
   AT+CFG,rr?       -> +CFG=rr,<28 hex digits>       (ERROR for a register it does not have)
@@ -13,6 +14,7 @@ Every 0.2 s it reports +TAG=UID,ANTENNA for each tag in a field.
 import os
 import re
 import sys
+import threading
 import time
 
 sys.path.insert(0, os.path.join(os.path.dirname(os.path.abspath(__file__)), ".."))
@@ -38,11 +40,17 @@ def answer(registers, line):
     return "+CFG=%s,%s" % (match.group(1), register.hex().upper())
 
 
+def take_tags(tags):
+    for line in sys.stdin:
+        tags.append(line.strip().split(":"))
+
+
 def device(port):
     registers = {n: bytearray(14) for n in range(16)}
     registers[3][2] = 8
     registers[15][1] = 2
-    tags = [arg.split(":") for arg in sys.argv[1:]]
+    tags = []
+    threading.Thread(target=take_tags, args=(tags,), daemon=True).start()
     buffer = b""
     next_report = 0.0
     while True:

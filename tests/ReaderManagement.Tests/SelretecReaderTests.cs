@@ -54,10 +54,12 @@ namespace ReaderManagement.Tests
 		public void TagsArriveThroughTagChangedAndHoldTagModeHidesThemUntilDemo()
 		{
 			SynchronizationContext.SetSynchronizationContext(null);
-			using var device = new StandIn("Selretec/selretec.py", "E004010000000001:1", "E004010000000002:2");
+			using var device = new StandIn("Selretec/selretec.py");
 			var reader = new SelretecReader(device.PortName);
 			var tags = new BlockingCollection<TagChangedEventArgs>();
 			reader.tagChanged += (s, e) => tags.Add(e);
+			device.Send("E004010000000001:1");
+			device.Send("E004010000000002:2");
 			var seen = new[] { Next(tags), Next(tags) }.OrderBy(e => e.Tag.Uid).ToArray();
 			Assert.All(seen, e => Assert.Equal(TagListAction.TagAdded, e.Action));
 			Assert.Equal("E004010000000001", seen[0].Tag.Uid);
