@@ -49,7 +49,7 @@ class PtySerial:
 
 
 def main(device):
-    """Runs device(port) until stdin closes or the process is killed."""
+    """Runs device(port) until the process is killed."""
     port = PtySerial()
     port.announce()
     try:

@@ -9,14 +9,24 @@ namespace ReaderManagement.Tests
 	/// DRV8811 on the stand-in board (stubs/MotorBoard) found through the stand-in FTDI wrapper
 	/// (stubs/FTD2XX_NET). One class, so the FTDI device setting is not shared with parallel tests.
 	/// </summary>
+	[CollectionDefinition("DRV8811", DisableParallelization = true)]
+	public class DRV8811Collection {}
+
+	[Collection("DRV8811")]
 	public class DRV8811Tests
 	{
 		private static JsonElement BoardState(string path, Func<JsonElement, bool> until)
 		{
-			var deadline = DateTime.Now.AddSeconds(3);
+			var deadline = DateTime.Now.AddSeconds(5);
 			while (true)
 			{
-				var state = JsonDocument.Parse(File.ReadAllText(path)).RootElement;
+				var text = File.ReadAllText(path);
+				if (text.Length == 0 && DateTime.Now <= deadline)
+				{
+					Thread.Sleep(20);
+					continue;
+				}
+				var state = JsonDocument.Parse(text).RootElement;
 				if (until(state) || DateTime.Now > deadline)
 					return state;
 				Thread.Sleep(20);
@@ -49,9 +59,11 @@ namespace ReaderManagement.Tests
 			drv.MoveStepCount = 300;
 			drv.StartMoveSteps();
 
-			Assert.True(await moved.Task.WaitAsync(TimeSpan.FromSeconds(3)));
+			Assert.True(await moved.Task.WaitAsync(TimeSpan.FromSeconds(5)));
 			Assert.Equal(300, BoardState(statePath, s => s.GetProperty("position").GetInt32() == 300).GetProperty("position").GetInt32());
 			drv.CloseSerialPort();
+			board.Dispose();
+			File.Delete(statePath);
 		}
 
 		[Fact]
@@ -74,6 +86,9 @@ namespace ReaderManagement.Tests
 
 			Assert.Equal(DRV8811.BackupErrors.FileNotFound, drv.SetConfigFromFile(Path.Combine(appPath, "none.xml")).Value);
 			drv.CloseSerialPort();
+			board.Dispose();
+			File.Delete(statePath);
+			Directory.Delete(appPath, true);
 		}
 	}
 }

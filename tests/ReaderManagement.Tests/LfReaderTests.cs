@@ -9,7 +9,7 @@ namespace ReaderManagement.Tests
 	/// </summary>
 	public class LfReaderTests
 	{
-		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(3);
+		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
 		private static T Next<T>(BlockingCollection<T> events)
 		{

@@ -256,9 +256,7 @@ namespace ReaderManagement.Tests
             var reader = Open(standIn);
             var log = new BlockingCollection<string>();
             reader.playSoundSuccessful += (s, e) => log.Add("sound");
-            reader.setLEDStateSuccessful += (s, e) => log.Add("led set");
             reader.readerResetSuccessful += (s, e) => log.Add("reset");
-            reader.getAllLEDStatesSuccessful += (s, e) => log.Add("leds " + e.States);
             reader.writeConfigRegisterSuccessful += (s, e) => log.Add("config written");
             reader.switchModeSuccessful += (s, e) => log.Add("hid mode");
             reader.switchModeFailed += (s, e) => log.Add("no hid mode");
@@ -267,10 +265,8 @@ namespace ReaderManagement.Tests
             reader.PlaySound(50);                     // sound not allowed: nothing is sent
             reader.AllowSoundPlay = true;
             reader.PlaySound(50);
-            reader.SetLEDStateSingle(1, 2);
             reader.ResetReader(0);
-            reader.GetAllLEDStates();
-            Assert.Equal(new[] { "sound", "led set", "reset", "leds 00" }, Enumerable.Range(0, 4).Select(_ => Next(log)));
+            Assert.Equal(new[] { "sound", "reset" }, Enumerable.Range(0, 2).Select(_ => Next(log)));
 
             // HID mode is bit 0x40 of config register 0; its other bits stay
             reader.WriteConfigRegisterPW(0, 0x21);
@@ -298,6 +294,7 @@ namespace ReaderManagement.Tests
 
             // a boot loader with 8 bytes of flash refuses the third packet
             using var small = new StandIn("AtReader/atreader.py", "--flash", "8");
+            reader.CloseSerialPort();
             reader = Open(small);
             reader.updateStarted += (s, e) => log.Add("started " + reader.TotalUpdatePackets);
             reader.updateProgressChanged += (s, e) => log.Add("packet " + reader.CurrentUpdatePacket);

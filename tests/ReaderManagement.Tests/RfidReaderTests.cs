@@ -27,35 +27,23 @@ namespace ReaderManagement.Tests
         }
 
         [Fact]
-        public void ReaderInformationIsReadFromTheReader()
-        {
-            using var standIn = new StandIn("AtReader/atreader.py", "--serial", "4711", "--firmware", "2.07", "--build", "15", "--date", "2015-03-02");
-            var reader = Open(standIn);
-            var done = new ManualResetEventSlim();
-            reader.getReaderInformationsSuccessful += (s, e) => done.Set();
-
-            reader.UpdateReaderInformations();
-
-            Wait(done, "getReaderInformationsSuccessful");
-            Assert.Equal("4711", reader.Infos.SerialNumber);
-            Assert.Equal("2.07", reader.Infos.FirmwareVersion);
-            Assert.Equal("15", reader.Infos.FirmwareBuild);
-            Assert.Equal("2015-03-02", reader.Infos.FirmwareDate);
-            reader.CloseSerialPort();
-        }
-
-        [Fact]
         public void InitializeReaderQueriesTheStartUpState()
         {
-            using var standIn = new StandIn("AtReader/atreader.py", "--serial", "4711", "--antennas", "4");
+            using var standIn = new StandIn("AtReader/atreader.py", "--serial", "4711", "--firmware", "2.07", "--build", "15", "--date", "2015-03-02", "--antennas", "4");
             var reader = Open(standIn);
+            var infos = new ManualResetEventSlim();
             var isoModes = new ManualResetEventSlim();
+            reader.getReaderInformationsSuccessful += (s, e) => infos.Set();
             reader.updateIsoModesSuccessful += (s, e) => isoModes.Set();
 
             reader.InitializeReader();
 
+            Wait(infos, "getReaderInformationsSuccessful");
             Wait(isoModes, "updateIsoModesSuccessful");         // the last of the start-up queries
             Assert.Equal("4711", reader.SerialNumber);
+            Assert.Equal("2.07", reader.Infos.FirmwareVersion);
+            Assert.Equal("15", reader.Infos.FirmwareBuild);
+            Assert.Equal("2015-03-02", reader.Infos.FirmwareDate);
             Assert.Equal(4, reader.AntennaeCount);
             Assert.Equal(ScanModeFlags.Disable, reader.ScanModeF);
             Assert.Equal(1, reader.HfFieldStatus);

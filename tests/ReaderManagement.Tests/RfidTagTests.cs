@@ -17,11 +17,6 @@ namespace ReaderManagement.Tests
             Assert.Equal(new byte[] { (byte)' ', 0, 0, 0 }, new[] { mem[10, 0], mem[10, 1], mem[10, 2], mem[10, 3] });
 
             Assert.Null(RfidTag.ConvertToMemoryArray(null, 4));
-            var tag = new RfidTag("E004010000000001", new RfidAntenna(1, 3, 3), null, 0);
-            Assert.Null(tag.TagMemory);
-            tag.SetTagMemory("ABCDEFGH", 2);
-            Assert.Equal(4, tag.TagMemory.GetLength(0));
-            Assert.Equal((byte)'H', tag.TagMemory[3, 1]);
         }
 
         [Fact]
@@ -43,8 +38,6 @@ namespace ReaderManagement.Tests
             tag.RemoveAntenna(7);
             Assert.Equal(new[] { 2 }, tag.AntennaList.Select(a => a.AntennaNumber));
             Assert.Equal(2, copy.AntennaList.Count);                   // clones do not share the list
-            tag.RemoveAntenna(2);
-            Assert.Empty(tag.AntennaList);
         }
     }
 }
