@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using HidSharp;
 using HidSharp.Reports;
@@ -44,7 +45,17 @@ namespace ReaderManagement
         internal static List<HIDReader> FindReaders()
         {
             List<HIDReader> readers = new List<HIDReader>();
-            foreach (HidDevice device in DeviceList.Local.GetHidDevices())
+            IEnumerable<HidDevice> devices;
+            try
+            {
+                devices = DeviceList.Local.GetHidDevices().ToList();
+            }
+            catch (Exception)
+            {
+                // No HID access on this machine: no HID readers.
+                return readers;
+            }
+            foreach (HidDevice device in devices)
             {
                 try
                 {

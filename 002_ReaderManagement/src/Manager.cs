@@ -36,7 +36,6 @@ namespace ReaderManagement
 		private object scanInProgressLock = new object();
 		private System.Timers.Timer autoScanTimer;
 		private int testReaderCount;
-		private bool networkReaderSupport;
 		private NetworkManager networkManager;
 
 		/// <summary>
@@ -62,7 +61,6 @@ namespace ReaderManagement
 		{
 			context = SynchronizationContext.Current ?? new SynchronizationContext();
 			readerTypesFile = Path.Combine(appDataFolder, READERTYPESFILENAME);
-			this.networkReaderSupport = networkReaderSupport;
 
 			if (File.Exists(readerTypesFile))
 			{
@@ -281,6 +279,7 @@ namespace ReaderManagement
 							selretecReaderList.Add(portName, selretecReader);
 						}
 						OnSelretecReaderListChanged(new SelretecReaderListChangedEventArgs(selretecReader, ReaderListAction.ReaderAdded));
+						selretecReader.Start();
 						return true;
 					}
 					RfidReader reader = new RfidReader(portName);
@@ -358,7 +357,6 @@ namespace ReaderManagement
 		#region reader list
 		public RfidReader GetReader(string portName)
 		{
-			if (portName == null) return null;
 			lock (readerListLock)
 			{
 				RfidReader reader;

@@ -91,8 +91,8 @@ public partial class RfidReader {
 
 
 	/// <summary>
-	/// A test reader: no port I/O, its commands answer at once. Its tags arrive from
-	/// InitializeReader(), after the listeners are attached.
+	/// A test reader: no port I/O; the commands with a test branch answer at once, the others are
+	/// dropped. Its tags arrive from InitializeReader(), after the listeners are attached.
 	/// </summary>
 	public RfidReader(string testPortName, bool allowSoundPlay, bool allowHfPowerSet, int antennaCount, int tagCount, bool stressTest) : this() {
 
@@ -835,7 +835,10 @@ public partial class RfidReader {
 
 		string uid = string.IsNullOrEmpty(memoryToWrite.Uid) ? (info == null ? null : info.Uid) : memoryToWrite.Uid;
 
-		if (uid == null || TagMemory == null || progress == null)
+		// The memory being written over; a scan-mode change may replace TagMemory meanwhile.
+		byte[,] oldMemory = TagMemory;
+
+		if (uid == null || oldMemory == null || progress == null)
 
 			return;
 
@@ -849,7 +852,7 @@ public partial class RfidReader {
 
 				for (int i = 0; i < blockSize; i++) {
 
-					if (block >= tagMemory.GetLength(0) || i >= tagMemory.GetLength(1) || tagMemory[block, i] != newMemory[block, i])
+					if (block >= oldMemory.GetLength(0) || i >= oldMemory.GetLength(1) || oldMemory[block, i] != newMemory[block, i])
 
 						changed = true;
 
@@ -893,9 +896,9 @@ public partial class RfidReader {
 
 				lock (tagMemoryLock) {
 
-					for (int i = 0; i < blockSize && block < tagMemory.GetLength(0) && i < tagMemory.GetLength(1); i++)
+					for (int i = 0; i < blockSize && block < oldMemory.GetLength(0) && i < oldMemory.GetLength(1); i++)
 
-						tagMemory[block, i] = newMemory[block, i];
+						oldMemory[block, i] = newMemory[block, i];
 
 				}
 

@@ -39,7 +39,7 @@ namespace ReaderManagement
 
         #region constructors
         /// <summary>
-        /// Opens the port (throws if it can't) and starts reading.
+        /// Opens the port (throws if it can't); reading starts with Start().
         /// </summary>
         public SelretecReader(string portName)
         {
@@ -48,6 +48,14 @@ namespace ReaderManagement
             this.mySerialPort = new SerialPort(portName, 115200);
             this.mySerialPort.NewLine = "\r\n";
             this.mySerialPort.Open();
+        }
+
+        /// <summary>
+        /// Starts reading; the Manager calls it once the reader is announced, so the tags already in
+        /// the field reach the listeners attached on that announcement.
+        /// </summary>
+        internal void Start()
+        {
             new Thread(this.ReadAnswers) { IsBackground = true }.Start();
         }
         #endregion
@@ -66,7 +74,13 @@ namespace ReaderManagement
         #region public methods
         public void CloseSerialPort()
         {
-            this.mySerialPort.Close();
+            try
+            {
+                this.mySerialPort.Close();
+            }
+            catch (Exception)
+            {
+            }
         }
 
         /// <summary>
@@ -202,30 +216,37 @@ namespace ReaderManagement
                 while (true)
                 {
                     string answer = this.mySerialPort.ReadLine().Trim();
-                    if (answer.StartsWith("+TAG=") || answer.StartsWith("-TAG="))
+                    // A line that can't be read is dropped; the next one is read as usual.
+                    try
                     {
-                        string uid = answer.Substring(5, answer.IndexOf(',') - 5);
-                        short antenna = short.Parse(answer.Substring(answer.IndexOf(',') + 1));
-                        if (answer[0] == '+')
+                        if (answer.StartsWith("+TAG=") || answer.StartsWith("-TAG="))
                         {
-                            this.AddRfidTag(uid, antenna);
-                        }
-                        else
-                        {
-                            this.RemoveRfidTagAntenna(uid, antenna);
-                        }
-                        continue;
-                    }
-                    SelretecRequest request;
-                    lock (this.pendingRequests)
-                    {
-                        if (this.pendingRequests.Count == 0)
-                        {
+                            string uid = answer.Substring(5, answer.IndexOf(',') - 5);
+                            short antenna = short.Parse(answer.Substring(answer.IndexOf(',') + 1));
+                            if (answer[0] == '+')
+                            {
+                                this.AddRfidTag(uid, antenna);
+                            }
+                            else
+                            {
+                                this.RemoveRfidTagAntenna(uid, antenna);
+                            }
                             continue;
                         }
-                        request = this.pendingRequests.Dequeue();
+                        SelretecRequest request;
+                        lock (this.pendingRequests)
+                        {
+                            if (this.pendingRequests.Count == 0)
+                            {
+                                continue;
+                            }
+                            request = this.pendingRequests.Dequeue();
+                        }
+                        this.ParseAnswer(request, answer);
                     }
-                    this.ParseAnswer(request, answer);
+                    catch (Exception)
+                    {
+                    }
                 }
             }
             catch (Exception)

@@ -2,7 +2,7 @@
 
 Keeps 16 config registers of 14 bytes each (power level in register 3 byte 2, output channels
 in register 15 byte 1) and the tags in its antennas' fields: each line "UID:ANTENNA" on its standard
-input puts a tag in a field.
+input puts a tag in a field, "-UID:ANTENNA" takes it out (reported once as -TAG=UID,ANTENNA).
 Lines end in CR LF; numbers are two hex digits:
   ATI              -> "Selretec dual antenna reader", OK
   AT+CFG,rr?       -> +CFG=rr,<28 hex digits>       (ERROR for a register it does not have)
@@ -40,9 +40,14 @@ def answer(registers, line):
     return "+CFG=%s,%s" % (match.group(1), register.hex().upper())
 
 
-def take_tags(tags):
+def take_tags(port, tags):
     for line in sys.stdin:
-        tags.append(line.strip().split(":"))
+        tag = line.strip().lstrip("-").split(":")
+        if line.startswith("-"):
+            tags.remove(tag)
+            port.write("-TAG=%s,%s\r\n" % tuple(tag))
+        else:
+            tags.append(tag)
 
 
 def device(port):
@@ -50,7 +55,7 @@ def device(port):
     registers[3][2] = 8
     registers[15][1] = 2
     tags = []
-    threading.Thread(target=take_tags, args=(tags,), daemon=True).start()
+    threading.Thread(target=take_tags, args=(port, tags), daemon=True).start()
     buffer = b""
     next_report = 0.0
     while True:

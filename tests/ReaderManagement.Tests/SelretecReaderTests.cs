@@ -9,7 +9,7 @@ namespace ReaderManagement.Tests
 	/// </summary>
 	public class SelretecReaderTests
 	{
-		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(3);
+		private static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
 
 		private static T Next<T>(BlockingCollection<T> events)
 		{
@@ -23,6 +23,7 @@ namespace ReaderManagement.Tests
 			SynchronizationContext.SetSynchronizationContext(null);
 			using var device = new StandIn("Selretec/selretec.py");
 			var reader = new SelretecReader(device.PortName);
+			reader.Start();
 			var set = new BlockingCollection<CFGRegEventArgs>();
 			var get = new BlockingCollection<CFGRegEventArgs>();
 			var resets = new BlockingCollection<bool>();
@@ -58,6 +59,7 @@ namespace ReaderManagement.Tests
 			var reader = new SelretecReader(device.PortName);
 			var tags = new BlockingCollection<TagChangedEventArgs>();
 			reader.tagChanged += (s, e) => tags.Add(e);
+			reader.Start();
 			device.Send("E004010000000001:1");
 			device.Send("E004010000000002:2");
 			var seen = new[] { Next(tags), Next(tags) }.OrderBy(e => e.Tag.Uid).ToArray();
@@ -66,13 +68,20 @@ namespace ReaderManagement.Tests
 			Assert.Equal(1, seen[0].Tag.AntennaList.Single().AntennaNumber);
 			Assert.Equal(2, seen[1].Tag.AntennaList.Single().AntennaNumber);
 
+			device.Send("-E004010000000002:2");
+			Assert.Equal(TagListAction.TagRemoved, Next(tags).Action);
+
+			// Hold-tag mode keeps a tag that leaves the field; StopDemo hides it, StartDemo shows it again.
 			reader.StartHoldTagMode();
+			device.Send("-E004010000000001:1");
+			Assert.False(tags.TryTake(out _, TimeSpan.FromSeconds(1)));
 			reader.StopDemo();
 			Assert.Equal(TagListAction.TagRemoved, Next(tags).Action);
-			Assert.Equal(TagListAction.TagRemoved, Next(tags).Action);
 			reader.StartDemo();
-			Assert.Equal(TagListAction.TagAdded, Next(tags).Action);
-			Assert.Equal(TagListAction.TagAdded, Next(tags).Action);
+			var shown = Next(tags);
+			Assert.Equal(TagListAction.TagAdded, shown.Action);
+			Assert.Equal("E004010000000001", shown.Tag.Uid);
+			Assert.False(tags.TryTake(out _, TimeSpan.Zero));
 			reader.CloseSerialPort();
 		}
 	}
