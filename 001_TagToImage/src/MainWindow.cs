@@ -121,7 +121,7 @@ namespace TagToImage
 						ti = (TagItem)DetailDisplay.SelectedItem;
 					}
 					else if(FreeViewDisplay.SelectedItem != null){
-						ti = (TagItem)FreeViewDisplay.SelectedItem;
+						ti = FreeViewDisplay.SelectedItem as TagItem;
 					}
 					// With no tag selected in any view, the grid is left empty.
 					if(ti == null) return;
@@ -776,7 +776,7 @@ namespace TagToImage
 
 		private void FreeView_Unchecked(object sender, RoutedEventArgs e) {
 			if(!this.IsLoaded) return;
-			if(FreeViewDisplay.SelectedItem != null){
+			if(FreeViewDisplay.SelectedItem is TagItem){
 				LastSelectedUid = ((TagItem)FreeViewDisplay.SelectedItem).Tag.Uid;
 			}
 			else{

@@ -24,7 +24,7 @@ namespace TagToImage
         public const string SW_VERSION = "1.0";
         public const string SW_REVISION = "0";
         // Appended to RootDirectory, so it starts with the path separator.
-        public static readonly string USERMANUALLOCATION = Path.DirectorySeparatorChar + "UserManual.pdf";
+        public static readonly string USERMANUALLOCATION = Path.DirectorySeparatorChar + "UserManual.html";
         public static readonly RoutedCommand ClearTagListCommand = new RoutedCommand();
 
         private Configuration config;

@@ -845,9 +845,7 @@ namespace ReaderManagement
 		void myWcfCallbacks_destroyNotice(WcfCallbacks.NotificationEventArgs args)
 		{
 			Console.WriteLine("DESTR. : " + args.sControlUnit);
-			// Destroy notices match "P" plus digits, while readers are stored under "RR" keys, so
-			// this removal succeeds only if such a key exists.
-			Regex regex = new Regex(@"^P\d+$");
+			Regex regex = new Regex(@"^RR\d+$");
 			Match match = regex.Match(args.sControlUnit);
 			if (match.Success)
 			{

@@ -561,13 +561,18 @@ public partial class RfidReader {
 
 
 	/// <summary>
-	/// Hold tag mode: tags stay in the list when the reader no longer sees them.
+	/// Hold tag mode: tags stay in the list when the reader no longer sees them. Starting it
+	/// again while it is on keeps the tags hidden or shown as they are.
 	/// </summary>
 	public void StartHoldTagMode() {
 
 		lock (tagList) {
 
 			lock (demoModeLock) {
+
+				if (demoMode)
+
+					return;
 
 				demoMode = true;
 

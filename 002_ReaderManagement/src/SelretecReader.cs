@@ -137,7 +137,7 @@ namespace ReaderManagement
         }
 
         /// <summary>
-        /// Shows the held tags again.
+        /// Shows the held tags again; only in hold tag mode.
         /// </summary>
         public void StartDemo()
         {
@@ -145,6 +145,8 @@ namespace ReaderManagement
             {
                 lock (this.demoModeLock)
                 {
+                    if (!this.demoMode)
+                        return;
                     if (!this.showTags)
                         this.RaiseForAllTags(TagListAction.TagAdded);
                     this.showTags = true;
@@ -153,7 +155,7 @@ namespace ReaderManagement
         }
 
         /// <summary>
-        /// Hides the held tags; they stay in the list.
+        /// Hides the held tags; they stay in the list. Only in hold tag mode.
         /// </summary>
         public void StopDemo()
         {
@@ -161,6 +163,8 @@ namespace ReaderManagement
             {
                 lock (this.demoModeLock)
                 {
+                    if (!this.demoMode)
+                        return;
                     if (this.showTags)
                         this.RaiseForAllTags(TagListAction.TagRemoved);
                     this.showTags = false;

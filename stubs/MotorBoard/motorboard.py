@@ -2,7 +2,8 @@
 
 Reads the 5-byte frames the program sends, keeps the state they set and acknowledges each
 frame with 00 00 01. After every frame it writes its state as JSON to the file named by its
-first argument (if given), so a test can see what the board was sent.
+first argument (if given), so a test can see what the board was sent. With --silent it
+acknowledges nothing, like a board that does not answer.
 
 Frames (byte 0 is the command):
   F1            open communication
@@ -63,7 +64,8 @@ def save(state, path):
 
 
 def board(port):
-    path = sys.argv[1] if len(sys.argv) > 1 else None
+    args = [arg for arg in sys.argv[1:] if arg != "--silent"]
+    path = args[0] if args else None
     state = {"connected": False, "enabled": False, "direction": "Forward", "stepMode": "Full",
              "synchRecirculation": True, "current": 0, "running": False, "period": 0,
              "accelerationRate": 0, "timeBase": 0, "position": 0, "frames": []}
@@ -75,7 +77,8 @@ def board(port):
             frame, data = data[:5], data[5:]
             apply(state, frame)
             save(state, path)
-            port.write(ACK)
+            if "--silent" not in sys.argv:
+                port.write(ACK)
 
 
 if __name__ == "__main__":

@@ -67,6 +67,22 @@ namespace ReaderManagement.Tests
 		}
 
 		[Fact]
+		public async Task ASettingTheBoardNeverAnswersRaisesItsFailureEvent()
+		{
+			using var board = new StandIn("MotorBoard/motorboard.py", "--silent");
+			var drv = DRV8811.CreateDRV8811(board.PortName, null, null, false);
+			var changed = new TaskCompletionSource<DRV8811.RequestEventArgs>();
+			drv.currentVRefChanged += (s, e) => changed.TrySetResult(e);
+
+			drv.SetCurrentVRef(1.0);
+
+			var failure = await changed.Task.WaitAsync(TimeSpan.FromSeconds(15));
+			Assert.False(failure.Success);
+			Assert.Equal(1.0, failure.Obj);
+			drv.CloseSerialPort();
+		}
+
+		[Fact]
 		public void ConfigFromFileSendsCurrentAndMotorControls()
 		{
 			var statePath = Path.GetTempFileName();

@@ -142,6 +142,7 @@ namespace ReaderManagement.Tests
             reader.StopDemo();                               // hidden, still held
             Next(2);
             Assert.Empty(reader.GetTagList());
+            reader.StartHoldTagMode();                       // again, as on a reader switch: still hidden
             reader.StartDemo();
             Next(2);
             reader.HoldTagModeRemoveAllTags();

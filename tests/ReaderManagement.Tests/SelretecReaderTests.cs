@@ -52,6 +52,22 @@ namespace ReaderManagement.Tests
 		}
 
 		[Fact]
+		public void StopDemoOutsideHoldTagModeLeavesATagInTheFieldShown()
+		{
+			SynchronizationContext.SetSynchronizationContext(null);
+			using var device = new StandIn("Selretec/selretec.py");
+			var reader = new SelretecReader(device.PortName);
+			var tags = new BlockingCollection<TagChangedEventArgs>();
+			reader.tagChanged += (s, e) => tags.Add(e);
+			device.Send("E004010000000001:1");
+			reader.Start();
+			Assert.Equal(TagListAction.TagAdded, Next(tags).Action);
+			reader.StopDemo();
+			Assert.False(tags.TryTake(out _, TimeSpan.FromSeconds(1)));
+			reader.CloseSerialPort();
+		}
+
+		[Fact]
 		public void TagsArriveThroughTagChangedAndHoldTagModeHidesThemUntilDemo()
 		{
 			SynchronizationContext.SetSynchronizationContext(null);

@@ -21,8 +21,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 	{
 		#region [Attributes]
 		/// <summary>
-		/// Not read by the queue loop shown here. A request that gets no matching reply is replaced
-		/// by the next write, and no timeout callback is called.
+		/// How long the worker waits for a reply before it calls the request's timeout handler.
 		/// </summary>
 		protected static long REQUEST_TIMEOUT_MS = 5000;
 
@@ -1205,8 +1204,9 @@ namespace ReaderManagement.Devices.DRV8811EVM
 		#region [Process Requests]
 		/// <summary>
 		/// Worker loop. It waits while the queue is empty, takes one request, builds its content
-		/// and writes it. After a write it waits 100 ms, with awaitResponseLock released so the reply
-		/// can be parsed, then moves on to the next request; a reply later than that is discarded.
+		/// and writes it. After a write it waits up to REQUEST_TIMEOUT_MS, with awaitResponseLock
+		/// released so the reply can be parsed, until the receive handler accepts the reply. If none
+		/// came, the request's timeout handler is called; a reply later than that is discarded.
 		/// </summary>
 		protected void SendRequest(object obj)
 		{
@@ -1251,7 +1251,11 @@ namespace ReaderManagement.Devices.DRV8811EVM
 						// Replies arriving before this flag is set are discarded by the receive
 						// handler.
 						AwaitResponse = true;
-						Monitor.Wait(awaitResponseLock, 100);
+						Monitor.Wait(awaitResponseLock, (int)REQUEST_TIMEOUT_MS);
+						if (AwaitResponse && currentRequest.TriggerTimeout != null)
+						{
+							currentRequest.TriggerTimeout(currentRequest.Args);
+						}
 						AwaitResponse = false;
 						continue;
 					}
@@ -1318,6 +1322,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 							{
 								receivedData.Clear();
 								AwaitResponse = false;
+								Monitor.Pulse(awaitResponseLock);
 							}
 						}
 					}
