@@ -190,7 +190,7 @@ namespace TagToImage
         {
             try
             {
-                Bitmap trayBitmap = new Bitmap(TrayImageUri);
+                using Bitmap trayBitmap = new Bitmap(TrayImageUri);
                 this.TrayImageSize = new System.Drawing.Point(trayBitmap.Width, trayBitmap.Height);
             }
             catch (System.Exception)
@@ -434,7 +434,7 @@ namespace TagToImage
                 String header = null;
                 bool setting = false;
                 ObservableCollection<AntennaConfig> aCs = new ObservableCollection<AntennaConfig>();
-                System.Xml.XmlTextReader TXT = new System.Xml.XmlTextReader(READERCONFIGSFILEPATH);
+                using System.Xml.XmlTextReader TXT = new System.Xml.XmlTextReader(READERCONFIGSFILEPATH);
                 TXT.XmlResolver = null;
                 while (TXT.Read())
                 {
@@ -623,7 +623,7 @@ namespace TagToImage
                     File.Create(TAGCONFIGSFILEPATH).Dispose();
                     return true;
                 }
-                System.Xml.XmlTextReader TXT = new System.Xml.XmlTextReader(TAGCONFIGSFILEPATH);
+                using System.Xml.XmlTextReader TXT = new System.Xml.XmlTextReader(TAGCONFIGSFILEPATH);
                 TXT.XmlResolver = null;
                 while (TXT.Read())
                 {

@@ -122,7 +122,8 @@ namespace TagToImage
                 {
                     // If the tag is already shown in the slot of its current antenna, nothing has
                     // changed.
-                    if (TrayItemCollection[Config.TrayConfiguration.TrayMapping[tag.Tag.AntennaList[0].AntennaNumber]].HasLinkedTag &&
+                    if (tag.Tag.AntennaList[0].AntennaNumber > 0 && tag.Tag.AntennaList[0].AntennaNumber <= 96 &&
+                    TrayItemCollection[Config.TrayConfiguration.TrayMapping[tag.Tag.AntennaList[0].AntennaNumber]].HasLinkedTag &&
                     TrayItemCollection[Config.TrayConfiguration.TrayMapping[tag.Tag.AntennaList[0].AntennaNumber]].Tag.Equals(tag))
                     {
                         return;
@@ -197,6 +198,7 @@ namespace TagToImage
                     // The old slot's LED is set to state 0 before the new one is set to 1, so the
                     // tag never has two LEDs at state 1.
                     tag.Reader.SetLEDStateSingle(tag.LedTrayPosition, 0);
+                    tag.LedTrayPosition = 0;
                     if (tag.Tag.AntennaList[0].AntennaNumber > 0 && tag.Tag.AntennaList[0].AntennaNumber <= 96)
                     {
                         tag.Reader.SetLEDStateSingle(tag.Tag.AntennaList[0].AntennaNumber, 1);

@@ -65,6 +65,7 @@ namespace TagToImage
             IsExpanded = false;
             ShouldBeExpanded = true;
             IsEnabled = false;
+            UpdateAntennaListDisplay();
 
             UpdatingFirmware = false;
             CurrentPacketCount = 0;

@@ -230,7 +230,7 @@ namespace ReaderManagement
 						networkReader.Remove(networkReaderKey);
 					}
 				}
-				lock (TagList)
+				lock (tagListLock)
 				{
                     List<string> taglistKeys = new List<string>();
                     foreach (KeyValuePair<string, Dictionary<string, string>> entry in TagList)
@@ -550,6 +550,7 @@ namespace ReaderManagement
 					bool success = myLowLevelServiceClient.Common_Subscribe();
 					if (success)
 					{
+						if (subscriptionTimer != null) subscriptionTimer.Dispose();
 						subscriptionTimer = new System.Timers.Timer();
 						subscriptionTimer.Interval = 30000;
 						subscriptionTimer.Elapsed += new ElapsedEventHandler(subscriptionTimer_Elapsed);
@@ -586,6 +587,7 @@ namespace ReaderManagement
 			try
 			{
 				myWcfCallbacks = new WcfCallbacks(context);
+				if (myLowLevelServiceClient != null) myLowLevelServiceClient.Abort();
 				myLowLevelServiceClient = new LowLevelServiceClient(new InstanceContext(myWcfCallbacks), new NetTcpBinding(), new EndpointAddress(WcfServiceAddress));
 			}
 			catch (Exception ex)

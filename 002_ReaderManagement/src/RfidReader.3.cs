@@ -442,7 +442,16 @@ namespace ReaderManagement
 
         private void ParseReadTagFromMemoryAnswer(string line)
         {
-            TriggerEventInContext<ReadTagFromMemoryEventArgs>((EventHandler<ReadTagFromMemoryEventArgs>)readTagFromMemorySuccessful, CurrentRequest.Parameters[0] as ReadTagFromMemoryEventArgs);
+            if (line.Equals("OK"))
+            {
+                TriggerEventInContext<ReadTagFromMemoryEventArgs>((EventHandler<ReadTagFromMemoryEventArgs>)readTagFromMemorySuccessful, CurrentRequest.Parameters[0] as ReadTagFromMemoryEventArgs);
+                this.waitForConfirmation = RequestType.None;
+            }
+            else if (line.StartsWith("ERROR"))
+            {
+                TriggerEventInContext<ReadTagFromMemoryEventArgs>((EventHandler<ReadTagFromMemoryEventArgs>)readTagFromMemoryFailed, CurrentRequest.Parameters[0] as ReadTagFromMemoryEventArgs);
+                this.waitForConfirmation = RequestType.None;
+            }
         }
         #endregion
 

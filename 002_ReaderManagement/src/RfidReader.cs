@@ -87,9 +87,9 @@ public partial class RfidReader {
 
 				tagMemory = answer.Substring(indexOfData);
 
-				if (tagMemory.Length == length) {
+				if (tagMemory.Length != length) {
 
-					tagMemory = answer.Substring(indexOfData);
+					tagMemory = null;
 
 				}
 
@@ -116,8 +116,8 @@ public partial class RfidReader {
 
 
 		// The data line is stored in RequestAnswer. Success or failure is decided only when the
-		// closing OK arrives, so a missing or unparsable data line leaves RequestAnswer null and
-		// the read is reported as failed.
+		// closing OK arrives, so a missing or unparsable data line, or one whose length differs
+		// from its count, leaves RequestAnswer null and the read is reported as failed.
 		if (answer.Equals("OK")) {
 
 			if (this.RequestAnswer != null) {
@@ -1681,6 +1681,8 @@ public partial class RfidReader {
 		}
 
 		else if (answer.StartsWith("ERROR")) {
+
+			waitForConfirmation = RequestType.None;
 
 			if (switchMode)
 

@@ -3,7 +3,8 @@
 Reads the 5-byte frames the program sends, keeps the state they set and acknowledges each
 frame with 00 00 01. After every frame it writes its state as JSON to the file named by its
 first argument (if given), so a test can see what the board was sent. With --silent it
-acknowledges nothing, like a board that does not answer.
+acknowledges nothing, like a board that does not answer. With --refuse-first it answers the
+first frame after the opening one with 00 00 00, like a board refusing it.
 
 Frames (byte 0 is the command):
   F1            open communication
@@ -64,7 +65,7 @@ def save(state, path):
 
 
 def board(port):
-    args = [arg for arg in sys.argv[1:] if arg != "--silent"]
+    args = [arg for arg in sys.argv[1:] if not arg.startswith("--")]
     path = args[0] if args else None
     state = {"connected": False, "enabled": False, "direction": "Forward", "stepMode": "Full",
              "synchRecirculation": True, "current": 0, "running": False, "period": 0,
@@ -77,7 +78,9 @@ def board(port):
             frame, data = data[:5], data[5:]
             apply(state, frame)
             save(state, path)
-            if "--silent" not in sys.argv:
+            if "--refuse-first" in sys.argv and len(state["frames"]) == 2:
+                port.write(bytes(3))
+            elif "--silent" not in sys.argv:
                 port.write(ACK)
 
 

@@ -83,6 +83,23 @@ namespace ReaderManagement.Tests
 		}
 
 		[Fact]
+		public async Task ASettingAfterARefusedOneIsAccepted()
+		{
+			using var board = new StandIn("MotorBoard/motorboard.py", "--refuse-first");
+			var drv = DRV8811.CreateDRV8811(board.PortName, null, null, false);
+			var refused = new TaskCompletionSource<bool>();
+			var accepted = new TaskCompletionSource<bool>();
+			drv.currentVRefChanged += (s, e) => { if (!refused.TrySetResult(e.Success)) accepted.TrySetResult(e.Success); };
+
+			drv.SetCurrentVRef(1.0);
+			drv.SetCurrentVRef(2.0);
+
+			Assert.False(await refused.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+			Assert.True(await accepted.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+			drv.CloseSerialPort();
+		}
+
+		[Fact]
 		public void ConfigFromFileSendsCurrentAndMotorControls()
 		{
 			var statePath = Path.GetTempFileName();

@@ -24,6 +24,11 @@ namespace TagToImage.Windows
             // Both outcomes close the window, so it stays open only while the update is running.
             reader.Reader.updateFailed += new EventHandler(reader_updateFailed);
             reader.Reader.updateSuccessful += new EventHandler(reader_updateSuccessful);
+            this.Closed += (s, e) =>
+            {
+                reader.Reader.updateFailed -= reader_updateFailed;
+                reader.Reader.updateSuccessful -= reader_updateSuccessful;
+            };
         }
 
         void reader_updateSuccessful(object sender, EventArgs e)

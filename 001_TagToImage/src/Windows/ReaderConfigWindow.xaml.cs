@@ -1,5 +1,6 @@
 namespace TagToImage.Windows {
     using System;
+    using System.Globalization;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;
@@ -17,6 +18,11 @@ namespace TagToImage.Windows {
         private Regex intRegex = new Regex("^-?\\d+$");
         private Regex uIntRegex = new Regex("^\\d+$");
         private Regex doubleRegex = new Regex("^\\d+(,\\d+)?$");
+        /// <summary>
+        /// Positions are shown and read with a comma fraction, as doubleRegex expects, whatever
+        /// the system culture.
+        /// </summary>
+        private NumberFormatInfo commaDecimal = new NumberFormatInfo() { NumberDecimalSeparator = "," };
         public SolidColorBrush errorInput = System.Windows.Media.Brushes.LightPink; 
         public SolidColorBrush stdInput = System.Windows.Media.Brushes.White;
 
@@ -115,7 +121,7 @@ namespace TagToImage.Windows {
 
                 // Left position value
                 TextBox antLeftTextBox = new TextBox();
-                antLeftTextBox.Text = ant.HasPosition ? ant.PositionLeft.ToString() : "";
+                antLeftTextBox.Text = ant.HasPosition ? ant.PositionLeft.ToString(commaDecimal) : "";
                 antLeftTextBox.VerticalAlignment = VerticalAlignment.Center;
                 antLeftTextBox.Margin = new Thickness(2);
                 antLeftTextBox.MaxLength = 10;
@@ -125,7 +131,7 @@ namespace TagToImage.Windows {
 
                 // Top position value
                 TextBox antTopTextBox = new TextBox();
-                antTopTextBox.Text = ant.HasPosition ? ant.PositionTop.ToString() : "";
+                antTopTextBox.Text = ant.HasPosition ? ant.PositionTop.ToString(commaDecimal) : "";
                 antTopTextBox.VerticalAlignment = VerticalAlignment.Center;
                 antTopTextBox.Margin = new Thickness(1, 2, 5, 2);
                 antTopTextBox.MaxLength = 10;
@@ -219,8 +225,8 @@ namespace TagToImage.Windows {
                             // is the left box and offset 3 the top box. Antenna i is paired with
                             // child group i and check box i, so this assumes Antennas keeps the
                             // order the display was built in.
-                            config.Antennas[i].PositionLeft = (this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0 ? Convert.ToDouble((this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text) : double.NaN;
-                            config.Antennas[i].PositionTop = (this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0 ? Convert.ToDouble((this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text) : double.NaN;
+                            config.Antennas[i].PositionLeft = (this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0 ? Convert.ToDouble((this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text, commaDecimal) : double.NaN;
+                            config.Antennas[i].PositionTop = (this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0 ? Convert.ToDouble((this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text, commaDecimal) : double.NaN;
                             // NaN == NaN is false, but double.Equals treats NaN as equal to
                             // itself, so this test does detect an empty box. Only the left value
                             // is tested because CheckInput rejects a row with just one box filled.
@@ -264,7 +270,7 @@ namespace TagToImage.Windows {
                 // rejected, and an empty box is allowed.
                 match = doubleRegex.Match((this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text);
                 if ((this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0) {
-                    if (!match.Success || Convert.ToDouble(match.Value) > 10000.0) {
+                    if (!match.Success || Convert.ToDouble(match.Value, commaDecimal) > 10000.0) {
                         (this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Background = errorInput;
                         hasError = true;
                     } else {
@@ -275,7 +281,7 @@ namespace TagToImage.Windows {
                 }
                 match = doubleRegex.Match((this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text);
                 if ((this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0) {
-                    if (!match.Success || Convert.ToDouble(match.Value) > 10000.0) {
+                    if (!match.Success || Convert.ToDouble(match.Value, commaDecimal) > 10000.0) {
                         (this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Background = errorInput;
                         hasError = true;
                     } else {

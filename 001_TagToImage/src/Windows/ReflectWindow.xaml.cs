@@ -23,6 +23,11 @@ namespace TagToImage.Windows
             this.reader = reader;
             this.reader.reflectSuccessful += new ReflectEventHandler(reader_reflectSuccessful);
             this.reader.reflectFailed += new ReflectEventHandler(reader_reflectFailed);
+            this.Closed += (s, e) =>
+            {
+                this.reader.reflectSuccessful -= reader_reflectSuccessful;
+                this.reader.reflectFailed -= reader_reflectFailed;
+            };
         }
 
         void reader_reflectSuccessful(object sender, ReflectEventArgs e)

@@ -31,6 +31,7 @@ namespace TagToImage.Windows
             reader = readerItem.Reader;
             // add event hadler for read response
             reader.readRegisterSuccessful += new ReadRegisterEventHandler(reader_readRegisterSuccessful);
+            this.Closed += (s, e) => reader.readRegisterSuccessful -= reader_readRegisterSuccessful;
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace TagToImage.Windows
         private void SaveConfigButton_Click(object sender, RoutedEventArgs e)
         {
             // First verify name
-            if (NameTextBox.Text.Length != 0)
+            if (NameTextBox.Text.Trim().Length != 0)
             {
                 bool alreadyPresent = false;
                 foreach (ReaderConfig readerConfig in config.ReaderConfigs)

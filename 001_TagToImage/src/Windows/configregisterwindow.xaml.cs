@@ -22,6 +22,7 @@ namespace TagToImage.Windows
             // The only place a row's text box is filled from the device is this handler. Read
             // results for any register reach the screen through this subscription.
             reader.readConfigRegisterSuccessful += reader_readConfigRegisterSuccessful;
+            this.Closed += (s, e) => reader.readConfigRegisterSuccessful -= reader_readConfigRegisterSuccessful;
         }
 
         /// <summary>
@@ -312,11 +313,12 @@ namespace TagToImage.Windows
 
         /// <summary>
         /// One write is sent per row, in ascending register order. Each row is parsed on its own,
-        /// so a row whose text fails the hex pattern is sent as 0x00.
+        /// so a row whose text fails the hex pattern is sent as 0x00. Register 0x00 goes through
+        /// WriteRegisterPW, like its own write button.
         /// </summary>
         private void WriteAll(object sender, RoutedEventArgs e)
         {
-            WriteRegister(Register00TextBox, 0x00);
+            WriteRegisterPW(Register00TextBox, 0x00);
             WriteRegister(Register01TextBox, 0x01);
             WriteRegister(Register02TextBox, 0x02);
             WriteRegister(Register03TextBox, 0x03);

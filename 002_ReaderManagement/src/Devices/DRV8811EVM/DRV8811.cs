@@ -637,8 +637,8 @@ namespace ReaderManagement.Devices.DRV8811EVM
 					// validate response
 					if (o.Count == 3 && o[0] == 0x00 && o[1] == 0x00 && o[2] == 0x01)
 					{
-						// A reply is accepted only as the exact three bytes 00 00 01. Anything
-						// else keeps the request waiting for more bytes.
+						// A reply is accepted only as the exact three bytes 00 00 01. Fewer bytes
+						// keep the request waiting for more; any other three are dropped.
 						this.MotorState = ((KeyValuePair<double, MotorStates>)this.currentRequest.Args).Value;
 						return true;
 					}
@@ -1110,14 +1110,17 @@ namespace ReaderManagement.Devices.DRV8811EVM
 				Thread.Sleep(150);
 
 
-				this.SerialPort.Close();
-				this.SerialPort.Dispose();
+				// Closed under the parse lock, so a reply being handled is not cut off mid-read.
+				lock (dataParseLock)
+				{
+					this.SerialPort.Close();
+					this.SerialPort.Dispose();
+				}
 			}
 			catch (Exception ex) { }
 			lock (requestQueueLock)
 			{
-				// Wakes the worker. That thread's writes then fail on the closed port, and the
-				// exceptions are caught.
+				// Wakes the worker, which ends once it sees the port closed.
 				waitHandle.Set();
 			}
 		}
@@ -1207,10 +1210,11 @@ namespace ReaderManagement.Devices.DRV8811EVM
 		/// and writes it. After a write it waits up to REQUEST_TIMEOUT_MS, with awaitResponseLock
 		/// released so the reply can be parsed, until the receive handler accepts the reply. If none
 		/// came, the request's timeout handler is called; a reply later than that is discarded.
+		/// The loop ends once the port is closed.
 		/// </summary>
 		protected void SendRequest(object obj)
 		{
-			while (true)
+			while (SerialPort.IsOpen)
 			{
 				waitHandle.WaitOne();
 				currentRequest = null;
@@ -1280,7 +1284,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 		{
 			lock (dataParseLock)
 			{
-				while (SerialPort.BytesToRead > 0)
+				while (SerialPort.IsOpen && SerialPort.BytesToRead > 0)
 				{
 					for (int i = 0; i < 3; i++)
 					{
@@ -1316,13 +1320,17 @@ namespace ReaderManagement.Devices.DRV8811EVM
 						lock (receivedData)
 						{
 							// Bytes build up across passes until ParseResponse accepts them. A
-							// reply that is never accepted stays in the buffer, and later bytes
-							// are added after it.
+							// full reply that is not accepted is dropped, so the next reply starts
+							// from an empty buffer.
 							if (currentRequest.ParseResponse(receivedData))
 							{
 								receivedData.Clear();
 								AwaitResponse = false;
 								Monitor.Pulse(awaitResponseLock);
+							}
+							else if (receivedData.Count >= 3)
+							{
+								receivedData.Clear();
 							}
 						}
 					}
@@ -1429,7 +1437,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 					return new KeyValuePair<bool, BackupErrors>(false, BackupErrors.FileNotFound);
 				}
 
-				XmlTextReader reader = new XmlTextReader(filePath);
+				using XmlTextReader reader = new XmlTextReader(filePath);
 				reader.DtdProcessing = DtdProcessing.Ignore;
 				reader.XmlResolver = null;
 
@@ -1609,8 +1617,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 			}
 			catch (Exception ex)
 			{
-				// Any failure here is reported as IOException, including XML parse errors. The
-				// reader is left unclosed in that case.
+				// Any failure here is reported as IOException, including XML parse errors.
 				return new KeyValuePair<bool, BackupErrors>(false, BackupErrors.IOException);
 			}
 		}
