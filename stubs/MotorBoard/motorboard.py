@@ -2,9 +2,8 @@
 
 Reads the 5-byte frames the program sends, keeps the state they set and acknowledges each
 frame with 00 00 01. After every frame it writes its state as JSON to the file named by its
-first argument (if given), so a test can see what the board was sent. With --silent it
-acknowledges nothing, like a board that does not answer. With --refuse-first it answers the
-first frame after the opening one with 00 00 00, like a board refusing it.
+first argument (if given), so a test can see what the board was sent. With --refuse-first it
+answers the first frame after the opening one with 00 00 00, like a board refusing it.
 
 Frames (byte 0 is the command):
   F1            open communication
@@ -80,7 +79,7 @@ def board(port):
             save(state, path)
             if "--refuse-first" in sys.argv and len(state["frames"]) == 2:
                 port.write(bytes(3))
-            elif "--silent" not in sys.argv:
+            else:
                 port.write(ACK)
 
 

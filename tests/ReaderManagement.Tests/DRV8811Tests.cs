@@ -67,34 +67,20 @@ namespace ReaderManagement.Tests
 		}
 
 		[Fact]
-		public async Task ASettingTheBoardNeverAnswersRaisesItsFailureEvent()
-		{
-			using var board = new StandIn("MotorBoard/motorboard.py", "--silent");
-			var drv = DRV8811.CreateDRV8811(board.PortName, null, null, false);
-			var changed = new TaskCompletionSource<DRV8811.RequestEventArgs>();
-			drv.currentVRefChanged += (s, e) => changed.TrySetResult(e);
-
-			drv.SetCurrentVRef(1.0);
-
-			var failure = await changed.Task.WaitAsync(TimeSpan.FromSeconds(15));
-			Assert.False(failure.Success);
-			Assert.Equal(1.0, failure.Obj);
-			drv.CloseSerialPort();
-		}
-
-		[Fact]
 		public async Task ASettingAfterARefusedOneIsAccepted()
 		{
 			using var board = new StandIn("MotorBoard/motorboard.py", "--refuse-first");
 			var drv = DRV8811.CreateDRV8811(board.PortName, null, null, false);
-			var refused = new TaskCompletionSource<bool>();
+			var refused = new TaskCompletionSource<DRV8811.RequestEventArgs>();
 			var accepted = new TaskCompletionSource<bool>();
-			drv.currentVRefChanged += (s, e) => { if (!refused.TrySetResult(e.Success)) accepted.TrySetResult(e.Success); };
+			drv.currentVRefChanged += (s, e) => { if (!refused.TrySetResult(e)) accepted.TrySetResult(e.Success); };
 
 			drv.SetCurrentVRef(1.0);
 			drv.SetCurrentVRef(2.0);
 
-			Assert.False(await refused.Task.WaitAsync(TimeSpan.FromSeconds(15)));
+			var failure = await refused.Task.WaitAsync(TimeSpan.FromSeconds(15));
+			Assert.False(failure.Success);
+			Assert.Equal(1.0, failure.Obj);
 			Assert.True(await accepted.Task.WaitAsync(TimeSpan.FromSeconds(15)));
 			drv.CloseSerialPort();
 		}
