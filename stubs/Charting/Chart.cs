@@ -1,5 +1,5 @@
 // Stand-in for the WPF Toolkit's charting assembly (System.Windows.Controls.DataVisualization.Toolkit),
-// which NuGet does not serve here. It holds only what 001_TagToImage's MainWindow.xaml uses: a Chart
+// which NuGet does not serve here. It holds only what TagToImage's MainWindow.xaml uses: a Chart
 // whose content is LineSeries, each drawing the points of its ItemsSource (x from IndependentValuePath,
 // y from DependentValuePath) as a line, all series on one pair of axes scaled to the chart's size.
 using System;
