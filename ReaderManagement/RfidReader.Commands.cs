@@ -11,7 +11,7 @@ namespace ReaderManagement
 
     public partial class RfidReader
     {
-        #region EMVCostatic class methods
+        #region battery and TRF answer parsing
 
         /// <summary>
         /// Battery answers come as a "+PC_FUEL_CAP=" value line followed by OK or ERROR. The value
@@ -145,9 +145,9 @@ namespace ReaderManagement
             }
         }
 
-        #endregion EMVCostatic class methods
+        #endregion battery and TRF answer parsing
 
-        #region EMVCoprivate class methods
+        #region EMVCo and signing answer parsing
 
         /// <summary>
         /// A three-step EMVCo test driven by emvCoTestState: 0 = select, 1 = transceive loop, 2 =
@@ -363,9 +363,9 @@ namespace ReaderManagement
                 this.waitForConfirmation = RequestType.None;
             }
         }
-        #endregion EMVCoprivate class methods
+        #endregion EMVCo and signing answer parsing
 
-        #region privateclass methods
+        #region private methods
 
         /// <summary>
         /// Builds a 16-character test UID: "E", the port number padded to three digits, then the
@@ -517,8 +517,8 @@ namespace ReaderManagement
         /// </summary>
         private void sendUpdatePacket()
         {
-            byte[] helix = { 0x18, 0x0D };
-            byte[] startEnd;
+            byte[] frameMarkers = { 0x18, 0x0D };
+            byte[] packet;
 
             // Packet n covers firmware[n*4 .. n*4+3], so this is true once every byte has been
             // sent. For example, a 10-byte firmware is done when CurrentUpdatePacket reaches 3.
@@ -543,33 +543,33 @@ namespace ReaderManagement
 
             // add the remaining zeros even if there are only 2 or 3 bits left
 
-            int remainingChars = Math.Min(4, firmware.Length - this.CurrentUpdatePacket * 4);
+            int remainingBytes = Math.Min(4, firmware.Length - this.CurrentUpdatePacket * 4);
 
-            // Start byte, two coded bytes per firmware byte, end byte. With remainingChars = 3
+            // Start byte, two coded bytes per firmware byte, end byte. With remainingBytes = 3
             // this is 8 bytes.
-            startEnd = new byte[remainingChars * 2 + 2];
+            packet = new byte[remainingBytes * 2 + 2];
 
-            startEnd[0] = helix[0];
+            packet[0] = frameMarkers[0];
 
-            for (int i = 0; i < remainingChars; i++)
+            for (int i = 0; i < remainingBytes; i++)
             {
                 // The low nibble goes first. The top three bits hold the slot index 0..7 (i*2 for
                 // the low nibble, i*2+1 for the high one). This only holds while encode_4b5b
                 // returns values that fit in the low five bits. For i = 1 the index bits are 2<<5
                 // = 0x40.
-                startEnd[i * 2 + 1] = (byte)(encode_4b5b((byte)(firmware[this.CurrentUpdatePacket * 4 + i] & 0x0F)) | (i * 2 << 5));
+                packet[i * 2 + 1] = (byte)(encode_4b5b((byte)(firmware[this.CurrentUpdatePacket * 4 + i] & 0x0F)) | (i * 2 << 5));
                 // The high nibble goes in the odd slot. For i = 3 its index bits are 7<<5 = 0xE0,
                 // the largest value that fits in three bits.
-                startEnd[i * 2 + 2] = (byte)(encode_4b5b((byte)(firmware[this.CurrentUpdatePacket * 4 + i] >> 4)) | ((i * 2 + 1) << 5));
+                packet[i * 2 + 2] = (byte)(encode_4b5b((byte)(firmware[this.CurrentUpdatePacket * 4 + i] >> 4)) | ((i * 2 + 1) << 5));
             }
 
-            startEnd[remainingChars * 2 + 1] = helix[1];
+            packet[remainingBytes * 2 + 1] = frameMarkers[1];
 
             try
             {
                 // Write errors are swallowed here. The packet counter is not changed in this
                 // method, so any resend is decided elsewhere.
-                MySerialPort.Write(startEnd, 0, remainingChars * 2 + 2);
+                MySerialPort.Write(packet, 0, remainingBytes * 2 + 2);
             }
             catch (Exception e)
             {
@@ -685,9 +685,9 @@ namespace ReaderManagement
             }
         }
 
-        #endregion privateclass methods
+        #endregion private methods
 
-        #region publicclass methods
+        #region public methods
 
         /// <summary>
         /// Get the current list of tags
@@ -1346,6 +1346,6 @@ namespace ReaderManagement
 
             AddRequestToQueue(new Request(new GetSetLEDStateArgs(antenna, state, 0), RequestType.SetLEDState));
         }
-        #endregion publicclass methods
+        #endregion public methods
     }
 }

@@ -9,7 +9,7 @@ namespace ReaderManagement.LowLevelService {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     public class LowLevelServiceClient : System.ServiceModel.DuplexClientBase<ReaderManagement.LowLevelService.ILowLevelService>, ReaderManagement.LowLevelService.ILowLevelService {
         /// <summary>
-        /// 低位サービスへの接続を初期化
+        /// Initializes the connection to the low-level service.
         /// </summary>
         public LowLevelServiceClient(System.ServiceModel.InstanceContext callbackInstance, System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(callbackInstance, binding, remoteAddress) {

@@ -163,10 +163,10 @@ namespace ReaderManagement.Devices.DRV8811EVM
 			TriggerEventInGuiContext(stepsStarted, new RequestEventArgs(success, obj));
 		}
 
-		public event RequestEventHandler stepsStoped;
-		protected virtual void OnStepsStoped(bool success, object obj)
+		public event RequestEventHandler stepsStopped;
+		protected virtual void OnStepsStopped(bool success, object obj)
 		{
-			TriggerEventInGuiContext(stepsStoped, new RequestEventArgs(success, obj));
+			TriggerEventInGuiContext(stepsStopped, new RequestEventArgs(success, obj));
 		}
 
 		public event RequestEventHandler stepsUpdated;
@@ -476,8 +476,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 			// is true.
 			if (setConfigOnStartup && applicationPath != null)
 			{
-				string filePath = Path.Combine(applicationPath, "MotorConfig.xml");
-				SetConfigFromFile(filePath);
+				SetConfigFromFile(Path.Combine(applicationPath, "MotorConfig.xml"));
 			}
 		}
 
@@ -527,7 +526,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 
 		#endregion
 
-		#region [MotorSynchRecirculation]
+		#region [Motor Controls Request]
 
 		/// <summary>
 		/// Becomes true once SetCurrentVRef has been sent. After that, every motor-controls frame
@@ -552,24 +551,24 @@ namespace ReaderManagement.Devices.DRV8811EVM
 			// if current was set PREVIOUSLY, then we must continue to set it here
 			if (currentWasSet)
 			{
-				int currentVRef;
+				int currentValue;
 				// A NaN current means "keep the stored CurrentVRef". Any other value replaces the
 				// stored one.
 				if (Double.IsNaN(current))
 				{
-					currentVRef = ComputeCurrentValue(this.CurrentVRef);
+					currentValue = ComputeCurrentValue(this.CurrentVRef);
 				}
 				else
 				{
 					this.CurrentVRef = current;
-					currentVRef = ComputeCurrentValue(current);
+					currentValue = ComputeCurrentValue(current);
 				}
 
 				request[2] = 0x40;
 				// The current value is 12 bits: the high 4 bits go in byte 3 and the low 8 in byte
 				// 4. For example, 2.5 V → 4095 → 0x0F, 0xFF.
-				request[3] = (byte)((currentVRef >> 8) & 0x0f);
-				request[4] = (byte)((currentVRef >> 0) & 0xff);
+				request[3] = (byte)((currentValue >> 8) & 0x0f);
+				request[4] = (byte)((currentValue >> 0) & 0xff);
 			}
 			return request;
 		}
@@ -788,10 +787,10 @@ namespace ReaderManagement.Devices.DRV8811EVM
 					   // From here on, the motor-controls frames also include the current.
 					   currentWasSet = true;
 
-					   int currentVRef = ComputeCurrentValue((double)this.currentRequest.Args);
+					   int currentValue = ComputeCurrentValue((double)this.currentRequest.Args);
 
 					   currentRequest.Content = new byte[5]
-						{0x05, 0x01, 0x40, (byte)((currentVRef >> 8) & 0x0f), (byte)((currentVRef >> 0) & 0xff)};
+						{0x05, 0x01, 0x40, (byte)((currentValue >> 8) & 0x0f), (byte)((currentValue >> 0) & 0xff)};
 				   }
 				   return true;
 			   },
@@ -800,7 +799,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 			   {
 				   if (o.Count == 3 && o[0] == 0x00 && o[1] == 0x00 && o[2] == 0x01)
 				   {
-					   this.CurrentVRef = (double)vRef;
+					   this.CurrentVRef = vRef;
 					   this.OnCurrentVRefChanged(true, null);
 					   return true;
 				   }
@@ -876,15 +875,14 @@ namespace ReaderManagement.Devices.DRV8811EVM
 					{
 
 						StepSpeedConfig ssc = this.currentRequest.Args as StepSpeedConfig;
-						// Despite the name, this holds the encoded period, which is sent as bytes
-						// 1–2 of the frame.
-						int timeBase = ComputePPSEncoding(ssc.PulsePerSecond);
+						// The encoded period is sent as bytes 1–2 of the frame.
+						int period = ComputePPSEncoding(ssc.PulsePerSecond);
 
 						currentRequest.Content = new byte[5]
 						{
 							0x15,
-							(byte) ((timeBase >> 8) & 0xff),
-							(byte) ((timeBase >> 0) & 0xff),
+							(byte) ((period >> 8) & 0xff),
+							(byte) ((period >> 0) & 0xff),
 							(byte) ((ssc.Steps >> 8) & 0xff),
 							(byte) ((ssc.Steps >> 0) & 0xff)
 						};
@@ -929,13 +927,13 @@ namespace ReaderManagement.Devices.DRV8811EVM
 						this.IsRunning = true;
 
 						StepSpeedConfig ssc = this.currentRequest.Args as StepSpeedConfig;
-						int timeBase = ComputePPSEncoding(ssc.PulsePerSecond);
+						int period = ComputePPSEncoding(ssc.PulsePerSecond);
 
 						currentRequest.Content = new byte[5]
 						{
 							18,
-							(byte) ((timeBase >> 8) & 0xff),
-							(byte) ((timeBase >> 0) & 0xff),
+							(byte) ((period >> 8) & 0xff),
+							(byte) ((period >> 0) & 0xff),
 							ssc.AccelerationRate,
 							ssc.TimeBase
 						};
@@ -978,13 +976,13 @@ namespace ReaderManagement.Devices.DRV8811EVM
 						this.IsRunning = false;
 
 						StepSpeedConfig ssc = this.currentRequest.Args as StepSpeedConfig;
-						int timeBase = ComputePPSEncoding(ssc.PulsePerSecond);
+						int period = ComputePPSEncoding(ssc.PulsePerSecond);
 
 						currentRequest.Content = new byte[5]
 						{
 							19,
-							(byte) ((timeBase >> 8) & 0xff),
-							(byte) ((timeBase >> 0) & 0xff),
+							(byte) ((period >> 8) & 0xff),
+							(byte) ((period >> 0) & 0xff),
 							ssc.AccelerationRate,
 							ssc.TimeBase
 						};
@@ -995,7 +993,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 				{
 					if (o.Count == 3 && o[0] == 0x00 && o[1] == 0x00 && o[2] == 0x01)
 					{
-						this.OnStepsStoped(true, null);
+						this.OnStepsStopped(true, null);
 						return true;
 					}
 					return false;
@@ -1003,7 +1001,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 				},
 				o =>
 				{
-					this.OnStepsStoped(false, o);
+					this.OnStepsStopped(false, o);
 				})
 				);
 		}
@@ -1031,13 +1029,13 @@ namespace ReaderManagement.Devices.DRV8811EVM
 						}
 
 						StepSpeedConfig ssc = this.currentRequest.Args as StepSpeedConfig;
-						int timeBase = ComputePPSEncoding(ssc.PulsePerSecond);
+						int period = ComputePPSEncoding(ssc.PulsePerSecond);
 
 						currentRequest.Content = new byte[5]
 						{
 							20,
-							(byte) ((timeBase >> 8) & 0xff),
-							(byte) ((timeBase >> 0) & 0xff),
+							(byte) ((period >> 8) & 0xff),
+							(byte) ((period >> 0) & 0xff),
 							ssc.AccelerationRate,
 							ssc.TimeBase
 						};
@@ -1154,7 +1152,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 		}
 
 		/// <summary>
-		/// Puts a request ahead of all waiting ones. It is not used in the code shown.
+		/// Puts a request ahead of all waiting ones. Nothing calls it.
 		/// </summary>
 		private void AddPriorityRequestToQueue(Request request)
 		{
@@ -1241,7 +1239,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 					continue;
 				}
 
-				if (currentRequest.InitRequest != null && currentRequest.InitRequest() == false)
+				if (currentRequest.InitRequest != null && !currentRequest.InitRequest())
 				{
 					AwaitResponse = false;
 					continue;
@@ -1454,7 +1452,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 							double currentVref = DEFAULT_CURRENT_VREF;
 							int moveStepCount = DEFAULT_MOVE_STEP_COUNT;
 							int pulsesPerSecond = DEFAULT_PULSES_PER_SECOND;
-							byte accelrationRate = DEFAULT_ACCELERATION_RATE;
+							byte accelerationRate = DEFAULT_ACCELERATION_RATE;
 							byte timeBase = DEFAULT_TIME_BASE;
 							while (reader.MoveToNextAttribute())
 							{
@@ -1562,11 +1560,11 @@ namespace ReaderManagement.Devices.DRV8811EVM
 										{
 											// Values outside 0–255 or values that are not numbers
 											// fall back to the default.
-											accelrationRate = Convert.ToByte(reader.Value);
+											accelerationRate = Convert.ToByte(reader.Value);
 										}
 										catch
 										{
-											accelrationRate = DEFAULT_ACCELERATION_RATE;
+											accelerationRate = DEFAULT_ACCELERATION_RATE;
 										}
 										break;
 									case "TimeBase":
@@ -1593,7 +1591,7 @@ namespace ReaderManagement.Devices.DRV8811EVM
 							this.MoveStepCount = moveStepCount;
 							this.PulsePerSecond = pulsesPerSecond;
 
-							this.AccelerationRate = accelrationRate;
+							this.AccelerationRate = accelerationRate;
 							this.TimeBase = timeBase;
 
 
