@@ -1,6 +1,5 @@
 using ReaderManagement;
 using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace TagToImage
 {
@@ -17,16 +16,7 @@ namespace TagToImage
             Show = false;
         }
 
-        private PropertyChangedEventHandler propertyChangedHandler;
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            // Synchronized locks this instance, so handlers added or removed from different
-            // threads are not lost.
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add { propertyChangedHandler += value; }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { propertyChangedHandler -= value; }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
         public HIDReader Reader { get; set; }
 
         private bool isSelected;
@@ -54,9 +44,9 @@ namespace TagToImage
 
         private void NotifyPropertyChanged(string info)
         {
-            if (propertyChangedHandler != null)
+            if (PropertyChanged != null)
             {
-                propertyChangedHandler(this, new PropertyChangedEventArgs(info));
+                PropertyChanged(this, new PropertyChangedEventArgs(info));
             }
         }
         private string header;

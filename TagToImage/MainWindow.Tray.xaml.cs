@@ -34,17 +34,17 @@ namespace TagToImage
                     TrayItemCollection.Add(new TrayItem(i, j, Config.TrayConfiguration));
                     // Every item is subscribed so that a tag change on the selected slot can
                     // refresh the memory grid.
-                    TrayItemCollection[i * 12 + j].PropertyChanged += new PropertyChangedEventHandler(MainWindowNew_PropertyChanged);
+                    TrayItemCollection[i * 12 + j].PropertyChanged += new PropertyChangedEventHandler(TrayItem_PropertyChanged);
                 }
             }
         }
 
         /// <summary>
-        /// // fired when a trayitem (in the trayitem collection, not in the tray display) recieves an PropertyChanged event, updates the mem grid
+        /// fired when a trayitem (in the trayitem collection, not in the tray display) recieves an PropertyChanged event, updates the mem grid
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void MainWindowNew_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void TrayItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // The grid is rebuilt only when the Tag property changes on the item that is currently
             // selected. Changes on any other slot are ignored.
@@ -268,7 +268,7 @@ namespace TagToImage
             // the existing window.
             if (trayConfigWin == null)
             {
-                trayConfigWin = new TagToImage.Windows.TrayConfigWindow(this);
+                trayConfigWin = new TrayConfigWindow(this);
                 trayConfigWin.ResizeMode = ResizeMode.NoResize;
                 trayConfigWin.Show();
             }

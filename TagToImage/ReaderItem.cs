@@ -20,12 +20,7 @@ namespace TagToImage
     public class ReaderItem : INotifyPropertyChanged
     {
         // Event to handle the observer pattern
-        private PropertyChangedEventHandler propertyChangedHandler;
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add { propertyChangedHandler += value; }
-            remove { propertyChangedHandler -= value; }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// Raises PropertyChanged for bindings. The name passed must match the property name for a
@@ -33,9 +28,9 @@ namespace TagToImage
         /// </summary>
         private void NotifyPropertyChanged(String info)
         {
-            if (propertyChangedHandler != null)
+            if (PropertyChanged != null)
             {
-                propertyChangedHandler(this, new PropertyChangedEventArgs(info));
+                PropertyChanged(this, new PropertyChangedEventArgs(info));
             }
         }
 
@@ -308,13 +303,13 @@ namespace TagToImage
             {
                 ScanMode = scanModeNew;
 
-                IsScanModeUnknown = (((int)ScanMode & 0x02) == 0x02);
-                IsScanModeEnable = (((int)ScanMode & 0x01) == 0x01);
-                IsScanModeAnt = (((int)ScanMode & 0x08) == 0x08);
-                IsScanModeAc = (((int)ScanMode & 0x04) == 0x04);
-                IsScanModeData = (((int)ScanMode & 0x20) == 0x20);
-                IsScanModeRssi = (((int)ScanMode & 0x10) == 0x10);
-                IsScanModeType = (((int)ScanMode & 0x100) == 0x100);
+                IsScanModeUnknown = ((ScanMode & ScanModeFlags.Unknown) == ScanModeFlags.Unknown);
+                IsScanModeEnable = ((ScanMode & ScanModeFlags.Enable) == ScanModeFlags.Enable);
+                IsScanModeAnt = ((ScanMode & ScanModeFlags.Ant) == ScanModeFlags.Ant);
+                IsScanModeAc = ((ScanMode & ScanModeFlags.AC) == ScanModeFlags.AC);
+                IsScanModeData = ((ScanMode & ScanModeFlags.Data) == ScanModeFlags.Data);
+                IsScanModeRssi = ((ScanMode & ScanModeFlags.Rssi) == ScanModeFlags.Rssi);
+                IsScanModeType = ((ScanMode & ScanModeFlags.Type) == ScanModeFlags.Type);
 
                 UpdateAntennaListDisplay();
                 UpdateTagSystemInformations();
@@ -328,9 +323,9 @@ namespace TagToImage
         /// </summary>
         public void UpdateLastScanMode()
         {
-            if (((int)ScanMode & 0x02) == 0x02)
+            if ((ScanMode & ScanModeFlags.Unknown) == ScanModeFlags.Unknown)
                 return;
-            if (((int)ScanMode & 0x01) != 0x01)
+            if ((ScanMode & ScanModeFlags.Enable) != ScanModeFlags.Enable)
                 return;
             lastScanMode = ScanMode;
         }
@@ -428,11 +423,11 @@ namespace TagToImage
                     for (int j = 0; j < this.Reader.TagMemory.GetLength(1); j++)
                     {
                         this.TagMemory[i, j].Element = this.Reader.TagMemory[i, j];
-                        if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x02)// -> read
+                        if (this.Reader.TagMemoryReadWriteProgress[i] == 0x02)// -> read
                             this.TagMemory[i, j].Status = MemoryByteStatus.ReadOk;
-                        else if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x01)// -> written
+                        else if (this.Reader.TagMemoryReadWriteProgress[i] == 0x01)// -> written
                             this.TagMemory[i, j].Status = MemoryByteStatus.WriteOk;
-                        else if (this.Reader.TagMemoryReadWriteProgress[i] == (short)0x00)// -> error
+                        else if (this.Reader.TagMemoryReadWriteProgress[i] == 0x00)// -> error
                             this.TagMemory[i, j].Status = MemoryByteStatus.ReadError;
                     }
                 }
@@ -527,7 +522,7 @@ namespace TagToImage
 
                             // Lights the tray whose tag matched. The antenna number is the
                             // zero-based index plus one.
-                            Reader.SetLEDStateSingle((short)(antPos + 1), 1, 3);
+                            Reader.SetLEDStateSingle(antPos + 1, 1, 3);
                             if (this.StopOnFirstMatch)
                             {
                                 StopSearch();
@@ -583,7 +578,7 @@ namespace TagToImage
                         for (int i = 0; i < this.SearchString.Length; i++)
                             ti.MemCollection[(contains + i) / ti.MemCollection.GetLength(1), (contains + i) % ti.MemCollection.GetLength(1)].IsSearchResult = true;
 
-                        Reader.SetLEDStateSingle((short)(antPos + 1), 1, 3);
+                        Reader.SetLEDStateSingle(antPos + 1, 1, 3);
                         if (this.StopOnFirstMatch)
                         {
                             this.SearchTagUid = "";
@@ -666,14 +661,14 @@ namespace TagToImage
         public ObservableCollection<TrayInfo> SearchStatus = new ObservableCollection<TrayInfo>();
 
 
-        private DispatcherTimer removeSearchStateTimer = new DispatcherTimer();
+        private DispatcherTimer removeSearchStateTimer;
         /// <summary>
         /// Clears the per-tray finished marks one second after a search stops. If a new search has
         /// started in the meantime, the marks belong to it and are left alone.
         /// </summary>
         private void removeSearchStateTimer_Tick(object sender, EventArgs e)
         {
-            if (this.CanStartSearch == false)
+            if (!this.CanStartSearch)
             {
                 removeSearchStateTimer.Stop();
                 return;
@@ -984,19 +979,13 @@ namespace TagToImage
     /// </summary>
     public class TrayInfo : INotifyPropertyChanged
     {
-        private PropertyChangedEventHandler propertyChangedHandler;
-
-        public event PropertyChangedEventHandler PropertyChanged
-        {
-            add { propertyChangedHandler += value; }
-            remove { propertyChangedHandler -= value; }
-        }
+        public event PropertyChangedEventHandler PropertyChanged;
 
         private void NotifyPropertyChanged(String info)
         {
-            if (propertyChangedHandler != null)
+            if (PropertyChanged != null)
             {
-                propertyChangedHandler(this, new PropertyChangedEventArgs(info));
+                PropertyChanged(this, new PropertyChangedEventArgs(info));
             }
         }
 

@@ -159,7 +159,7 @@ namespace TagToImage
                     for (int byteAddress = 0; byteAddress < memory.GetLength(1); byteAddress++)
                     {
                         // Every rebuild creates fresh items, so each byte's status restarts as
-                        // Unknown.
+                        // Default.
                         this.MemCollection[blockAddress, byteAddress] = new TagMemoryItem(memory[blockAddress, byteAddress], MemoryByteStatus.Default);
                         if (memory[blockAddress, byteAddress] < 32) this.MemString += Convert.ToChar(0).ToString(); else this.MemString += Convert.ToChar(memory[blockAddress, byteAddress]).ToString();
                     }
@@ -303,7 +303,7 @@ namespace TagToImage
         }
         #endregion
 
-        #region Constructors
+        #region Owner references
         public ReaderItem ReaderTVItem
         {
             get;

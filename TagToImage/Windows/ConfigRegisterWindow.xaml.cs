@@ -7,13 +7,13 @@ using ReaderManagement;
 
 namespace TagToImage.Windows
 {
+    /// <summary>
+    /// This window keeps one row per register 0x00–0x06 and 0x0A–0x0F. Each row has a hex text
+    /// box and eight check boxes, and the two views are kept in step through TextChanged and
+    /// Click. 0x07–0x09 have no row anywhere in this class.
+    /// </summary>
     public partial class ConfigRegisterWindow : Window
     {
-        /// <summary>
-        /// This window keeps one row per register 0x00–0x06 and 0x0A–0x0F. Each row has a hex text
-        /// box and eight check boxes, and the two views are kept in step through TextChanged and
-        /// Click. 0x07–0x09 have no row anywhere in this class.
-        /// </summary>
         private RfidReader reader;
         public ConfigRegisterWindow(ReaderItem readerItem)
         {
@@ -199,8 +199,7 @@ namespace TagToImage.Windows
         private void WriteRegister(TextBox textBox, byte register)
         {
             byte value = 0;
-            string hexValue;
-            hexValue = textBox.Text.ToUpper();
+            string hexValue = textBox.Text.ToUpper();
             Regex regex = new Regex("^[0-9ABCDEF]{1,2}$");
             Match match = regex.Match(hexValue);
             if (match.Success)
@@ -218,8 +217,7 @@ namespace TagToImage.Windows
         private void WriteRegisterPW(TextBox textBox, byte register)
         {
             byte value = 0;
-            string hexValue;
-            hexValue = textBox.Text.ToUpper();
+            string hexValue = textBox.Text.ToUpper();
             Regex regex = new Regex("^[0-9ABCDEF]{1,2}$");
             Match match = regex.Match(hexValue);
             if (match.Success)
@@ -340,23 +338,14 @@ namespace TagToImage.Windows
         /// </summary>
         private void UpdateRegisterTextBox(TextBox textBox, StackPanel chkBxPanel)
         {
-            int value;
-            value = ((chkBxPanel.Children[0] as CheckBox).IsChecked.GetValueOrDefault()
-                    && (chkBxPanel.Children[0] as CheckBox).IsChecked.HasValue ? 0x80 : 0x00)
-                  + ((chkBxPanel.Children[1] as CheckBox).IsChecked.GetValueOrDefault()
-                    && (chkBxPanel.Children[1] as CheckBox).IsChecked.HasValue ? 0x40 : 0x00)
-                  + ((chkBxPanel.Children[2] as CheckBox).IsChecked.GetValueOrDefault()
-                    && (chkBxPanel.Children[2] as CheckBox).IsChecked.HasValue ? 0x20 : 0x00)
-                  + ((chkBxPanel.Children[3] as CheckBox).IsChecked.GetValueOrDefault()
-                    && (chkBxPanel.Children[3] as CheckBox).IsChecked.HasValue ? 0x10 : 0x00)
-                  + ((chkBxPanel.Children[4] as CheckBox).IsChecked.GetValueOrDefault()
-                    && (chkBxPanel.Children[4] as CheckBox).IsChecked.HasValue ? 0x08 : 0x00)
-                  + ((chkBxPanel.Children[5] as CheckBox).IsChecked.GetValueOrDefault()
-                    && (chkBxPanel.Children[5] as CheckBox).IsChecked.HasValue ? 0x04 : 0x00)
-                  + ((chkBxPanel.Children[6] as CheckBox).IsChecked.GetValueOrDefault()
-                    && (chkBxPanel.Children[6] as CheckBox).IsChecked.HasValue ? 0x02 : 0x00)
-                  + ((chkBxPanel.Children[7] as CheckBox).IsChecked.GetValueOrDefault()
-                    && (chkBxPanel.Children[7] as CheckBox).IsChecked.HasValue ? 0x01 : 0x00);
+            int value = ((chkBxPanel.Children[0] as CheckBox).IsChecked == true ? 0x80 : 0x00)
+                  + ((chkBxPanel.Children[1] as CheckBox).IsChecked == true ? 0x40 : 0x00)
+                  + ((chkBxPanel.Children[2] as CheckBox).IsChecked == true ? 0x20 : 0x00)
+                  + ((chkBxPanel.Children[3] as CheckBox).IsChecked == true ? 0x10 : 0x00)
+                  + ((chkBxPanel.Children[4] as CheckBox).IsChecked == true ? 0x08 : 0x00)
+                  + ((chkBxPanel.Children[5] as CheckBox).IsChecked == true ? 0x04 : 0x00)
+                  + ((chkBxPanel.Children[6] as CheckBox).IsChecked == true ? 0x02 : 0x00)
+                  + ((chkBxPanel.Children[7] as CheckBox).IsChecked == true ? 0x01 : 0x00);
 
             // This raises TextChanged, and ParseInput then sets the same bits again. Because that
             // raises no Click, the two handlers do not loop.

@@ -23,8 +23,8 @@ namespace TagToImage.Windows {
         /// the system culture.
         /// </summary>
         private NumberFormatInfo commaDecimal = new NumberFormatInfo() { NumberDecimalSeparator = "," };
-        public SolidColorBrush errorInput = System.Windows.Media.Brushes.LightPink; 
-        public SolidColorBrush stdInput = System.Windows.Media.Brushes.White;
+        public SolidColorBrush errorInput = Brushes.LightPink; 
+        public SolidColorBrush stdInput = Brushes.White;
 
         private Configuration config;
 
@@ -40,8 +40,8 @@ namespace TagToImage.Windows {
             UpdateDetailDisplay();
             // Save and Remove act on the selected reader, so they are enabled only while one is
             // selected.
-            SaveConfButton.IsEnabled = !(this.ConfigList.SelectedItem == null);
-            RemoveConfButton.IsEnabled = !(this.ConfigList.SelectedItem == null);
+            SaveConfButton.IsEnabled = this.ConfigList.SelectedItem != null;
+            RemoveConfButton.IsEnabled = this.ConfigList.SelectedItem != null;
         }
 
         public void ResetDetailDisplay() {
@@ -215,37 +215,37 @@ namespace TagToImage.Windows {
                 // CheckInput also trims the boxes in place, so it has to run before the
                 // conversions below read their text.
                 if (this.CheckInput()) {
-                    ReaderConfig config = this.ConfigList.SelectedItem as ReaderConfig;
+                    ReaderConfig readerConfig = this.ConfigList.SelectedItem as ReaderConfig;
                     // Values are written back only when the displayed count still matches the
                     // reader's antenna count.
-                    if (config.Antennas.Count == Convert.ToInt32(this.AntCountDisplay.Text)) {
-                        for (int i = 0; i < config.Antennas.Count; i++) {
+                    if (readerConfig.Antennas.Count == Convert.ToInt32(this.AntCountDisplay.Text)) {
+                        for (int i = 0; i < readerConfig.Antennas.Count; i++) {
                             // Children are read by position: each antenna row adds four children
                             // in the order number label, separator, left box, top box, so offset 2
                             // is the left box and offset 3 the top box. Antenna i is paired with
                             // child group i and check box i, so this assumes Antennas keeps the
                             // order the display was built in.
-                            config.Antennas[i].PositionLeft = (this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0 ? Convert.ToDouble((this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text, commaDecimal) : double.NaN;
-                            config.Antennas[i].PositionTop = (this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0 ? Convert.ToDouble((this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text, commaDecimal) : double.NaN;
+                            readerConfig.Antennas[i].PositionLeft = (this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0 ? Convert.ToDouble((this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text, commaDecimal) : double.NaN;
+                            readerConfig.Antennas[i].PositionTop = (this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0 ? Convert.ToDouble((this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text, commaDecimal) : double.NaN;
                             // NaN == NaN is false, but double.Equals treats NaN as equal to
                             // itself, so this test does detect an empty box. Only the left value
                             // is tested because CheckInput rejects a row with just one box filled.
-                            if (config.Antennas[i].PositionLeft.Equals(double.NaN)) {
-                                config.Antennas[i].HasPosition = false;
+                            if (readerConfig.Antennas[i].PositionLeft.Equals(double.NaN)) {
+                                readerConfig.Antennas[i].HasPosition = false;
                             } else {
-                                config.Antennas[i].HasPosition = true;
+                                readerConfig.Antennas[i].HasPosition = true;
                             }
                             // Grid cells are shown 1-based but stored 0-based. For example,
                             // entering "1" stores 0 and entering "50" stores 49. The ternary's two
                             // branches unify to double, so an empty box stores NaN.
-                            config.Antennas[i].GridPositionLeft = (this.AntGridPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0 ? Convert.ToInt32((this.AntGridPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text) - 1 : double.NaN;
-                            config.Antennas[i].GridPositionTop = (this.AntGridPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0 ? Convert.ToInt32((this.AntGridPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text) - 1 : double.NaN;
-                            if (config.Antennas[i].GridPositionLeft.Equals(double.NaN)) {
-                                config.Antennas[i].HasPositionOnGrid = false;
+                            readerConfig.Antennas[i].GridPositionLeft = (this.AntGridPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0 ? Convert.ToInt32((this.AntGridPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text) - 1 : double.NaN;
+                            readerConfig.Antennas[i].GridPositionTop = (this.AntGridPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0 ? Convert.ToInt32((this.AntGridPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text) - 1 : double.NaN;
+                            if (readerConfig.Antennas[i].GridPositionLeft.Equals(double.NaN)) {
+                                readerConfig.Antennas[i].HasPositionOnGrid = false;
                             } else {
-                                config.Antennas[i].HasPositionOnGrid = true;
+                                readerConfig.Antennas[i].HasPositionOnGrid = true;
                             }
-                            config.Antennas[i].IsSelected = ((this.SelAntDisplay.Items[i] as CheckBox).IsChecked == true);
+                            readerConfig.Antennas[i].IsSelected = ((this.SelAntDisplay.Items[i] as CheckBox).IsChecked == true);
                         }
                     }
                     MessageBox.Show("All changes have been applied successfully", "Changes applied", MessageBoxButton.OK);
@@ -270,7 +270,7 @@ namespace TagToImage.Windows {
                 // rejected, and an empty box is allowed.
                 match = doubleRegex.Match((this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text);
                 if ((this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0) {
-                    if (!match.Success || Convert.ToDouble(match.Value, commaDecimal) > 10000.0) {
+                    if (!match.Success || Convert.ToDouble(match.Value, commaDecimal) > GridConfig.MAXANTPOSXY) {
                         (this.AntPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Background = errorInput;
                         hasError = true;
                     } else {
@@ -281,7 +281,7 @@ namespace TagToImage.Windows {
                 }
                 match = doubleRegex.Match((this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text);
                 if ((this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0) {
-                    if (!match.Success || Convert.ToDouble(match.Value, commaDecimal) > 10000.0) {
+                    if (!match.Success || Convert.ToDouble(match.Value, commaDecimal) > GridConfig.MAXANTPOSXY) {
                         (this.AntPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Background = errorInput;
                         hasError = true;
                     } else {
@@ -302,7 +302,7 @@ namespace TagToImage.Windows {
                 // Convert.ToInt32 clear of overflow.
                 match = uIntRegex.Match((this.AntGridPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text);
                 if ((this.AntGridPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Text.Length > 0) {
-                    if (!match.Success || Convert.ToInt32(match.Value) > 50 || Convert.ToInt32(match.Value) < 1) {
+                    if (!match.Success || Convert.ToInt32(match.Value) > GridConfig.MAXGRIDDIM || Convert.ToInt32(match.Value) < 1) {
                         (this.AntGridPosDisplayGrid.Children[(4 * i) + 2] as TextBox).Background = errorInput;
                         hasError = true;
                     } else {
@@ -313,7 +313,7 @@ namespace TagToImage.Windows {
                 }
                 match = uIntRegex.Match((this.AntGridPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text);
                 if ((this.AntGridPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Text.Length > 0) {
-                    if (!match.Success || Convert.ToInt32(match.Value) > 50 || Convert.ToInt32(match.Value) < 1) {
+                    if (!match.Success || Convert.ToInt32(match.Value) > GridConfig.MAXGRIDDIM || Convert.ToInt32(match.Value) < 1) {
                         (this.AntGridPosDisplayGrid.Children[(4 * i) + 3] as TextBox).Background = errorInput;
                         hasError = true;
                     } else {

@@ -48,7 +48,7 @@ namespace TagToImage.Windows
                 {
                     if (MessageBox.Show("Overwrite existing backup ?", "Name not available", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
                     {
-                        bool alreadyPresentTemp = false;
+                        bool replaced = false;
                         // Only the first case-insensitive match is replaced, and it keeps its
                         // position in the list.
                         for (int idx = 0; idx < config.ReaderConfigs.Count; idx++)
@@ -56,12 +56,12 @@ namespace TagToImage.Windows
                             if (NameTextBox.Text.Trim().Equals(config.ReaderConfigs[idx].Id, System.StringComparison.OrdinalIgnoreCase))
                             {
                                 config.ReaderConfigs[idx] = newConfig;
-                                alreadyPresentTemp = true;
+                                replaced = true;
                                 break;
                             }
                         }
                         // If the scan above found no match, the entry is added instead.
-                        if (!alreadyPresentTemp)
+                        if (!replaced)
                         {
                             config.ReaderConfigs.Add(newConfig);
                         }

@@ -77,11 +77,11 @@ namespace TagToImage.Windows
                         {
                             // Byte 2 holds the power level. A value outside 2..12 is still logged
                             // but leaves the selection unchanged.
-                            if ((Convert.ToInt32(e.Content[2]) >= 2) && (Convert.ToInt32(e.Content[2]) <= 12))
+                            if ((e.Content[2] >= 2) && (e.Content[2] <= 12))
                             {
-                                this.PowerCB.SelectedIndex = Convert.ToInt32(e.Content[2]) - 2;
+                                this.PowerCB.SelectedIndex = e.Content[2] - 2;
                             }
-                            AddMessageToLog(e.RegNbr.ToString(), "Read OK : [Power=" + Convert.ToInt32(e.Content[2]).ToString() + "]");
+                            AddMessageToLog(e.RegNbr.ToString(), "Read OK : [Power=" + e.Content[2].ToString() + "]");
                         }
                         break;
                     case 15:
@@ -93,11 +93,11 @@ namespace TagToImage.Windows
                         {
                             // Byte 1 holds the output channel count. OutputChannelsCB starts at 0,
                             // so the index equals the value.
-                            if ((Convert.ToInt32(e.Content[1]) >= 0) && (Convert.ToInt32(e.Content[1]) <= 8))
+                            if ((e.Content[1] >= 0) && (e.Content[1] <= 8))
                             {
-                                this.OutputChannelsCB.SelectedIndex = Convert.ToInt32(e.Content[1]);
+                                this.OutputChannelsCB.SelectedIndex = e.Content[1];
                             }
-                            AddMessageToLog(e.RegNbr.ToString(), "Read OK : [Output Channels=" + Convert.ToInt32(e.Content[1]).ToString() + "]");
+                            AddMessageToLog(e.RegNbr.ToString(), "Read OK : [Output Channels=" + e.Content[1].ToString() + "]");
                         }
                         break;
 
