@@ -2,10 +2,6 @@ namespace ReaderManagement
 {
 	// ---------- events
 	public delegate void ByteArrayEventHandler(object sender, ByteArrayEventArgs e);
-	/// <summary>
-	/// Every handler follows the (sender, args) event pattern; the args type alone tells the
-	/// handlers apart.
-	/// </summary>
 	public delegate void CFGRegEventHandler(object sender, CFGRegEventArgs e);
 	public delegate void GetAllLEDStatesEventHandler(object sender, LEDStatesEventArgs e);
 	public delegate void GetLEDStateSingleEventHandler(object sender, LEDStateSingleEventArgs e);
@@ -26,8 +22,5 @@ namespace ReaderManagement
 	public delegate void TagChangedEventHandler(object sender, TagChangedEventArgs e);
 	public delegate void TagMemoryChangedEventHandler(object sender, TagMemoryChangedEventArgs e);
 	public delegate void TagStateEventHandler(object sender, TagStateEventArgs e);
-	/// <summary>
-	/// This handler's args type does not follow the EventArgs suffix the other handlers use.
-	/// </summary>
 	public delegate void WriteMemoryContentEventHandler(object sender, MemoryContentArgs e);
 }

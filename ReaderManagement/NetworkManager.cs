@@ -36,7 +36,7 @@ namespace ReaderManagement
 		private object myManagerLock = new object();
 		private object myServiceControllerLock = new object();
 		private object wcfServiceIsInstalledLock = new object();
-		private Dictionary<string, DeviceBridge> deviceBriges = new Dictionary<string, DeviceBridge>();
+		private Dictionary<string, DeviceBridge> deviceBridges = new Dictionary<string, DeviceBridge>();
 		private Dictionary<string, string> fpOpenConnector = new Dictionary<string, string>();
 		private object fpOpenConnectorLock = new object();
 		private Dictionary<string, RfidNetworkReader> networkReader = new Dictionary<string, RfidNetworkReader>();
@@ -264,16 +264,16 @@ namespace ReaderManagement
 		{
 			get
 			{
-				lock (deviceBriges)
+				lock (deviceBridges)
 				{
-					return deviceBriges;
+					return deviceBridges;
 				}
 			}
 			set
 			{
-				lock (deviceBriges)
+				lock (deviceBridges)
 				{
-					deviceBriges = value;
+					deviceBridges = value;
 				}
 			}
 		}
@@ -716,7 +716,7 @@ namespace ReaderManagement
 			{
 				// Tags are collected per reader ident and de-duplicated by uid, so one uid appears
 				// only once.
-				List<RfidTag> tagList = new List<RfidTag>();
+				List<RfidTag> tags = new List<RfidTag>();
 				foreach (KeyValuePair<string, Dictionary<string, string>> item in TagList)
 				{
 					string rrIdent;
@@ -724,9 +724,9 @@ namespace ReaderManagement
 					if (item.Value.TryGetValue("rrident", out rrIdent) && item.Value.TryGetValue("uid", out uid) && rrIdent == ident)
 					{
 						bool tagExists = false;
-						for (int i = 0; i < tagList.Count; i++)
+						for (int i = 0; i < tags.Count; i++)
 						{
-							if (tagList[i].Uid == uid)
+							if (tags[i].Uid == uid)
 							{
 								tagExists = true;
 								break;
@@ -737,12 +737,12 @@ namespace ReaderManagement
 							RfidTag tag = CreateTag(uid);
 							if (tag != null)
 							{
-								tagList.Add(tag);
+								tags.Add(tag);
 							}
 						}
 					}
 				}
-				return tagList;
+				return tags;
 			}
 		}
 
@@ -810,21 +810,21 @@ namespace ReaderManagement
 		/// Empty, "00" and unparsable input all give a single NUL character, so the result is
 		/// always one character long.
 		/// </summary>
-		public string ConvertToByte(string HexValue)
+		public string ConvertToByte(string hexValue)
 		{
-			string ReturnString = ((char)0).ToString();
-			if (HexValue != "" && HexValue != "00")
+			string result = ((char)0).ToString();
+			if (hexValue != "" && hexValue != "00")
 			{
 				try
 				{
-					ReturnString = ((char)Convert.ToUInt32(HexValue, 16)).ToString();
+					result = ((char)Convert.ToUInt32(hexValue, 16)).ToString();
 				}
 				catch (Exception)
 				{
-					ReturnString = ((char)0).ToString();
+					result = ((char)0).ToString();
 				}
 			}
-			return ReturnString;
+			return result;
 		}
 
 		public RfidNetworkReader GetReader(string rrIdent)
@@ -832,10 +832,10 @@ namespace ReaderManagement
 			if (rrIdent == null) return null;
 			lock (networkReaderLock)
 			{
-				RfidNetworkReader tmpReader;
-				if (NetworkReader.TryGetValue(rrIdent, out tmpReader))
+				RfidNetworkReader reader;
+				if (NetworkReader.TryGetValue(rrIdent, out reader))
 				{
-					return tmpReader;
+					return reader;
 				}
 				else
 				{
@@ -908,8 +908,6 @@ namespace ReaderManagement
 		#endregion
 
 		#region Event - Definitionen
-		#region public EventHandler
-		#endregion
 
 		#region protected virtual on[EventName]
 		public event ReaderListChangedEventHandler readerListChanged;

@@ -524,55 +524,55 @@ public partial class RfidReader {
 
 				switch (value.Trim()) {
 
-					case ("OFF"):
+					case "OFF":
 
-						scanModeFlags = 0;
+						scanModeFlags = ScanModeFlags.Disable;
 
 						break;
 
-					case ("AC"):
+					case "AC":
 
 						scanModeFlags |= ScanModeFlags.AC;
 
 						break;
 
-					case ("ANT"):
+					case "ANT":
 
 						scanModeFlags |= ScanModeFlags.Ant;
 
 						break;
 
-					case ("RSSI"):
+					case "RSSI":
 
 						scanModeFlags |= ScanModeFlags.Rssi;
 
 						break;
 
-					case ("DATA"):
+					case "DATA":
 
 						scanModeFlags |= ScanModeFlags.Data;
 
 						break;
 
-					case ("SHORT"):
+					case "SHORT":
 
 						scanModeFlags |= ScanModeFlags.Short;
 
 						break;
 
-					case ("TYPE"):
+					case "TYPE":
 
 						scanModeFlags |= ScanModeFlags.Type;
 
 						break;
 
-					case ("TEMPERATURE"):
+					case "TEMPERATURE":
 
 						scanModeFlags |= ScanModeFlags.Temperature;
 
 						break;
 
-					case ("BEEP"):
+					case "BEEP":
 
 						scanModeFlags |= ScanModeFlags.Beep;
 
@@ -989,7 +989,7 @@ public partial class RfidReader {
 
                 int indexOfData = answer.IndexOf(match.Value) + match.Value.Length;
 
-                string tagMemor = answer.Substring(indexOfData, byteCount);
+                string tagMemoryData = answer.Substring(indexOfData, byteCount);
 
                 for (int i = 0; i < TagMemory.GetLength(0); i++)
 
@@ -997,7 +997,7 @@ public partial class RfidReader {
 
                         try {
 
-                            TagMemory[i, j] = Convert.ToByte(tagMemor[i * TagMemory.GetLength(1) + j]);
+                            TagMemory[i, j] = Convert.ToByte(tagMemoryData[i * TagMemory.GetLength(1) + j]);
 
                         } catch (Exception) {
 
@@ -1358,15 +1358,13 @@ public partial class RfidReader {
 
 				// The collected reply is turned from pairs of hex digits into bytes. A pair that
 				// cannot be parsed stays 0, and with an odd length the last digit is dropped.
-				byte[] RecData = new byte[requestAnswer.ToString().Length / 2];
+				byte[] receivedData = new byte[requestAnswer.ToString().Length / 2];
 
 				for (int i = 0; i < requestAnswer.ToString().Length; i += 2) {
 
 					try {
 
-						string labRecData = requestAnswer.ToString().Substring(i, 2);
-
-						RecData[i / 2] = byte.Parse(labRecData, NumberStyles.HexNumber);
+						receivedData[i / 2] = byte.Parse(requestAnswer.ToString().Substring(i, 2), NumberStyles.HexNumber);
 
 					}
 
@@ -1376,7 +1374,7 @@ public partial class RfidReader {
 
 				}
 
-				OnTransceiveIso14443ASuccessful(new ByteArrayEventArgs(RecData));
+				OnTransceiveIso14443ASuccessful(new ByteArrayEventArgs(receivedData));
 
 			} else {
 
@@ -1564,7 +1562,7 @@ public partial class RfidReader {
 
 			//CAN 24
 
-			case (0x18):
+			case 0x18:
 
 				// The first CAN received while updateStep is 1 starts the transfer at packet 0.
 				// Every later CAN moves on to the next packet, so updateStep must be set to 2
@@ -1591,7 +1589,7 @@ public partial class RfidReader {
 
 			//CR 13
 
-			case (0x0D):
+			case 0x0D:
 
 				// Each update packet here counts as 4 units of firmware.Length, so
 				// (CurrentUpdatePacket + 1) * 4 is the amount sent once the current packet is
@@ -1609,7 +1607,7 @@ public partial class RfidReader {
 
 					this.OnUpdateProgressChanged();
 
-					this.OnUpatedSuccessful();
+					this.OnUpdatedSuccessful();
 
 					UpdateInProgress = false;
 
@@ -1619,7 +1617,7 @@ public partial class RfidReader {
 
 			//EOT 4
 
-			case (0x04):
+			case 0x04:
 
 				this.OnUpdatedFailed();
 
@@ -1629,7 +1627,7 @@ public partial class RfidReader {
 
 			//NUL 0
 
-			case (0x00):
+			case 0x00:
 
 				// A NUL byte sends the current packet again without changing CurrentUpdatePacket.
 				this.sendUpdatePacket();
@@ -1637,16 +1635,6 @@ public partial class RfidReader {
 				break;
 
 			default:
-
-				try {
-
-					char controlMessage = Convert.ToChar(answer);
-
-				}
-
-				catch {
-
-				}
 
 				break;
 
@@ -1846,7 +1834,7 @@ public partial class RfidReader {
 				// then negated, so "-250" gives -250.
 				if (answer[13] == '-')
 
-					OnGetBatteryCurrentSuccessful(new IntegerEventArgs(-0 - current));
+					OnGetBatteryCurrentSuccessful(new IntegerEventArgs(-current));
 
 				else
 

@@ -2043,7 +2043,7 @@ public partial class RfidReader {
 
 	private void OnUpdateProgressChanged() { TriggerEventInGuiContext(updateProgressChanged); }
 
-	private void OnUpatedSuccessful() { TriggerEventInGuiContext(updateSuccessful); }
+	private void OnUpdatedSuccessful() { TriggerEventInGuiContext(updateSuccessful); }
 
 	private void OnUpdatedFailed() { TriggerEventInGuiContext(updateFailed); }
 

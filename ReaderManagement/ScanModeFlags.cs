@@ -3,8 +3,7 @@ using System;
 namespace ReaderManagement
 {
 	/// <summary>
-	/// Each member is a distinct single bit, so flags combine by bitwise OR; no Flags attribute is
-	/// applied.
+	/// Each member is a distinct single bit, so flags combine by bitwise OR.
 	/// </summary>
 	public enum ScanModeFlags
 	{
