@@ -86,11 +86,9 @@ namespace ReaderManagement
             // MemberwiseClone copies references, so the copy shares SerialNumbers, ListSelection,
             // Positions and GridPositions with this instance. Changing an element of one of them
             // changes both, while assigning a new list or array affects only one.
-            ReaderConfig copy = (ReaderConfig)this.MemberwiseClone();
-
             // Point values and the scalar fields are copied, so changing them on the copy leaves
             // the source untouched.
-            return copy;
+            return this.MemberwiseClone();
         }
 
     }

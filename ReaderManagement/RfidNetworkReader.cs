@@ -173,7 +173,7 @@ namespace ReaderManagement
         }
 
         /// <summary>
-        /// Gets or sets the bridging device's indetifier.
+        /// Gets or sets the bridging device's identifier.
         /// </summary>
         public String DeviceBridgeId
         {

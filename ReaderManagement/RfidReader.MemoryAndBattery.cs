@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.IO.Ports;
-using System.Xml.XPath;
 using System.Text.RegularExpressions;
 
 namespace ReaderManagement
@@ -20,7 +17,7 @@ namespace ReaderManagement
         {
 
             // Anything but state 0, 1 or 2 is invalid
-            if (state != (short)0 && state != (short)1 && state != (short)2)
+            if (state != 0 && state != 1 && state != 2)
             {
                 return;
             }
@@ -38,7 +35,7 @@ namespace ReaderManagement
 
         #endregion
 
-        #region Write Tag Memory
+        #region Tag Memory And Display
 
         /// <summary>
         /// Uses the short "AT+R" command with a block id and a block count. ReadTagMemory below
@@ -109,7 +106,7 @@ namespace ReaderManagement
             // after it. The length field counts characters, so for "AB" at position 4 the header
             // reads "AT+Write,<uid>,4,2" + CR + "AB".
             this.AddRequestToQueue(new Request(
-                new string[] { uid, "AT+Write," + uid + "," + pos.ToString() + "," + mem.Length.ToString() + Convert.ToChar(13).ToString() + mem },
+                new string[] { uid, "AT+Write," + uid + "," + pos.ToString() + "," + mem.Length.ToString() + "\r" + mem },
                 RequestType.WriteTagMemory,
                 null, null,
                 new MemoryContentArgs() { Uid = uid, Position = pos, Content = memBytes, Identifier = identifier }),
@@ -145,7 +142,7 @@ namespace ReaderManagement
             // last, and no CRLF follows the payload. The identifier goes both to the request and
             // to the event arguments.
             this.AddRequestToQueue(new Request(
-                new object[] { uid, "AT+Write," + uid + "," + pos.ToString() + "," + mem.Length.ToString() + Convert.ToChar(13).ToString(), mem },
+                new object[] { uid, "AT+Write," + uid + "," + pos.ToString() + "," + mem.Length.ToString() + "\r", mem },
                 RequestType.WriteTagMemory,
                 null, identifier,
                 new MemoryContentArgs() { 
@@ -183,13 +180,13 @@ namespace ReaderManagement
         {
             if (answer.Equals("OK"))
             {
-                TriggerEventInContext<WriteDisplayEventArgs>((EventHandler<WriteDisplayEventArgs>)writeDisplaySuccessful, CurrentRequest.Arguments as WriteDisplayEventArgs);
+                TriggerEventInContext(writeDisplaySuccessful, CurrentRequest.Arguments as WriteDisplayEventArgs);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
             else if (answer.StartsWith("ERROR"))
             {
-                TriggerEventInContext((EventHandler<WriteDisplayEventArgs>)writeDisplayFailed, CurrentRequest.Arguments as WriteDisplayEventArgs);
+                TriggerEventInContext(writeDisplayFailed, CurrentRequest.Arguments as WriteDisplayEventArgs);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
@@ -323,18 +320,18 @@ namespace ReaderManagement
             {
                 if ((CurrentRequest.Parameters[0] as GetBatteryChargeStateEventArgs).IsCharging.HasValue)
                 {
-                    TriggerEventInContext<GetBatteryChargeStateEventArgs>((EventHandler<GetBatteryChargeStateEventArgs>)getBatteryChargeStateSuccessful, CurrentRequest.Parameters[0] as GetBatteryChargeStateEventArgs);
+                    TriggerEventInContext(getBatteryChargeStateSuccessful, CurrentRequest.Parameters[0] as GetBatteryChargeStateEventArgs);
                 }
                 else
                 {
-                    TriggerEventInGuiContext((EventHandler)getBatteryChargeStateFailed);
+                    TriggerEventInGuiContext(getBatteryChargeStateFailed);
                 }
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
             if (line.StartsWith("ERROR"))
             {
-                TriggerEventInGuiContext((EventHandler)getBatteryChargeStateFailed);
+                TriggerEventInGuiContext(getBatteryChargeStateFailed);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
@@ -368,13 +365,13 @@ namespace ReaderManagement
         {
             if (line.Equals("OK"))
             {
-                TriggerEventInContext<SetWriteTagToMemoryStateEventArgs>((EventHandler<SetWriteTagToMemoryStateEventArgs>)setWriteTagToMemoryStateSuccessful, CurrentRequest.Parameters[0] as SetWriteTagToMemoryStateEventArgs);
+                TriggerEventInContext(setWriteTagToMemoryStateSuccessful, CurrentRequest.Parameters[0] as SetWriteTagToMemoryStateEventArgs);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
             if (line.StartsWith("ERROR"))
             {
-                TriggerEventInContext((EventHandler<SetWriteTagToMemoryStateEventArgs>)setWriteTagToMemoryStateFailed, CurrentRequest.Parameters[0] as SetWriteTagToMemoryStateEventArgs);
+                TriggerEventInContext(setWriteTagToMemoryStateFailed, CurrentRequest.Parameters[0] as SetWriteTagToMemoryStateEventArgs);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
@@ -410,14 +407,14 @@ namespace ReaderManagement
             {
                 if ((CurrentRequest.Parameters[0] as GetWriteTagToMemoryStateEventArgs).Enable.HasValue)
                 {
-                    TriggerEventInContext<GetWriteTagToMemoryStateEventArgs>((EventHandler<GetWriteTagToMemoryStateEventArgs>)getWriteTagToMemoryStateSuccessful, CurrentRequest.Parameters[0] as GetWriteTagToMemoryStateEventArgs);
+                    TriggerEventInContext(getWriteTagToMemoryStateSuccessful, CurrentRequest.Parameters[0] as GetWriteTagToMemoryStateEventArgs);
                     this.waitForConfirmation = RequestType.None;
                 }
 
             }
             else if (line.StartsWith("ERROR"))
             {
-                TriggerEventInGuiContext((EventHandler)getWriteTagToMemoryStateFailed);
+                TriggerEventInGuiContext(getWriteTagToMemoryStateFailed);
                 this.waitForConfirmation = RequestType.None;
             }
         }
@@ -425,7 +422,7 @@ namespace ReaderManagement
         #endregion
 
 
-        #region ReadTagsFromMemory
+        #region ReadTagFromMemory
         /// <summary>
         /// Requests a package of entries from the reader memory.
         /// </summary>
@@ -444,12 +441,12 @@ namespace ReaderManagement
         {
             if (line.Equals("OK"))
             {
-                TriggerEventInContext<ReadTagFromMemoryEventArgs>((EventHandler<ReadTagFromMemoryEventArgs>)readTagFromMemorySuccessful, CurrentRequest.Parameters[0] as ReadTagFromMemoryEventArgs);
+                TriggerEventInContext(readTagFromMemorySuccessful, CurrentRequest.Parameters[0] as ReadTagFromMemoryEventArgs);
                 this.waitForConfirmation = RequestType.None;
             }
             else if (line.StartsWith("ERROR"))
             {
-                TriggerEventInContext<ReadTagFromMemoryEventArgs>((EventHandler<ReadTagFromMemoryEventArgs>)readTagFromMemoryFailed, CurrentRequest.Parameters[0] as ReadTagFromMemoryEventArgs);
+                TriggerEventInContext(readTagFromMemoryFailed, CurrentRequest.Parameters[0] as ReadTagFromMemoryEventArgs);
                 this.waitForConfirmation = RequestType.None;
             }
         }
@@ -546,14 +543,14 @@ namespace ReaderManagement
                 }
                 else
                 {
-                    TriggerEventInContext<ReadAllTagsFromMemoryEventArgs>((EventHandler<ReadAllTagsFromMemoryEventArgs>)readAllTagsFromMemorySuccessful, CurrentRequest.Parameters[0] as ReadAllTagsFromMemoryEventArgs);
+                    TriggerEventInContext(readAllTagsFromMemorySuccessful, CurrentRequest.Parameters[0] as ReadAllTagsFromMemoryEventArgs);
                     this.waitForConfirmation = RequestType.None;
                 }
                 return;
             }
             if (line.StartsWith("ERROR"))
             {
-                TriggerEventInContext<ReadAllTagsFromMemoryEventArgs>((EventHandler<ReadAllTagsFromMemoryEventArgs>)readAllTagsFromMemoryFailed, CurrentRequest.Parameters[0] as ReadAllTagsFromMemoryEventArgs);
+                TriggerEventInContext(readAllTagsFromMemoryFailed, CurrentRequest.Parameters[0] as ReadAllTagsFromMemoryEventArgs);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
@@ -577,13 +574,13 @@ namespace ReaderManagement
         {
             if (line.Equals("OK"))
             {
-                TriggerEventInGuiContext((EventHandler)clearReaderMemorySuccessful);
+                TriggerEventInGuiContext(clearReaderMemorySuccessful);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
             if (line.StartsWith("ERROR"))
             {
-                TriggerEventInGuiContext((EventHandler)clearReaderMemoryFailed);
+                TriggerEventInGuiContext(clearReaderMemoryFailed);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
@@ -635,7 +632,7 @@ namespace ReaderManagement
             {
                 if ((CurrentRequest.Parameters[0] as GetReaderMemorySizeEventArgs).InternalMemoryTotal != null)
                 {
-                    TriggerEventInContext<GetReaderMemorySizeEventArgs>((EventHandler<GetReaderMemorySizeEventArgs>)getReaderMemorySizeSuccessful, CurrentRequest.Parameters[0] as GetReaderMemorySizeEventArgs);
+                    TriggerEventInContext(getReaderMemorySizeSuccessful, CurrentRequest.Parameters[0] as GetReaderMemorySizeEventArgs);
                     this.waitForConfirmation = RequestType.None;
                 }
 
@@ -643,7 +640,7 @@ namespace ReaderManagement
             }
             else if (line.StartsWith("ERROR"))
             {
-                TriggerEventInGuiContext((EventHandler)getReaderMemorySizeFailed);
+                TriggerEventInGuiContext(getReaderMemorySizeFailed);
                 this.waitForConfirmation = RequestType.None;
             }
         }
@@ -669,13 +666,13 @@ namespace ReaderManagement
         {
             if (line.Equals("OK"))
             {
-                TriggerEventInContext((EventHandler<SetWriteTagToMemoryModeEventArgs>)setWriteTagToMemoryModeSuccessful, CurrentRequest.Parameters[0] as SetWriteTagToMemoryModeEventArgs);
+                TriggerEventInContext(setWriteTagToMemoryModeSuccessful, CurrentRequest.Parameters[0] as SetWriteTagToMemoryModeEventArgs);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
             if (line.StartsWith("ERROR"))
             {
-                TriggerEventInContext((EventHandler<SetWriteTagToMemoryModeEventArgs>)setWriteTagToMemoryModeFailed, CurrentRequest.Parameters[0] as SetWriteTagToMemoryModeEventArgs);
+                TriggerEventInContext(setWriteTagToMemoryModeFailed, CurrentRequest.Parameters[0] as SetWriteTagToMemoryModeEventArgs);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
@@ -711,14 +708,14 @@ namespace ReaderManagement
             {
                 if ((CurrentRequest.Parameters[0] as GetWriteTagToMemoryModeEventArgs).Mode != null)
                 {
-                    TriggerEventInContext<GetWriteTagToMemoryModeEventArgs>((EventHandler<GetWriteTagToMemoryModeEventArgs>)getWriteTagToMemoryModeSuccessful, CurrentRequest.Parameters[0] as GetWriteTagToMemoryModeEventArgs);
+                    TriggerEventInContext(getWriteTagToMemoryModeSuccessful, CurrentRequest.Parameters[0] as GetWriteTagToMemoryModeEventArgs);
                     this.waitForConfirmation = RequestType.None;
                 }
 
             }
             else if (line.StartsWith("ERROR"))
             {
-                TriggerEventInGuiContext((EventHandler)getWriteTagToMemoryModeFailed);
+                TriggerEventInGuiContext(getWriteTagToMemoryModeFailed);
                 this.waitForConfirmation = RequestType.None;
             }
         }
@@ -741,7 +738,7 @@ namespace ReaderManagement
             }
 
             this.AddRequestToQueue(new Request(
-                "AT+Write_Prepare," + index + "," + content.Length.ToString() + Convert.ToChar(13).ToString() + content,
+                "AT+Write_Prepare," + index + "," + content.Length.ToString() + "\r" + content,
                 RequestType.SetWritePrepare,
                 new object[] { new SetWritePrepareEventArgs() { Content = content, Index = index, Identifier = identifier } }));
             return true;
@@ -871,13 +868,13 @@ namespace ReaderManagement
         {
             if (line.Equals("OK"))
             {
-                TriggerEventInGuiContext((EventHandler)writePrepareSuccessful);
+                TriggerEventInGuiContext(writePrepareSuccessful);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
             if (line.StartsWith("ERROR"))
             {
-                TriggerEventInGuiContext((EventHandler)writePrepareFailed);
+                TriggerEventInGuiContext(writePrepareFailed);
                 this.waitForConfirmation = RequestType.None;
                 return;
             }
@@ -922,17 +919,17 @@ namespace ReaderManagement
             {
                 if ((CurrentRequest.Parameters[0] as GetDeviceTimeEventArgs).Time != null)
                 {
-                    TriggerEventInContext<GetDeviceTimeEventArgs>((EventHandler<GetDeviceTimeEventArgs>)getDeviceTimeSuccessful, CurrentRequest.Parameters[0] as GetDeviceTimeEventArgs);
+                    TriggerEventInContext(getDeviceTimeSuccessful, CurrentRequest.Parameters[0] as GetDeviceTimeEventArgs);
                 }
                 else
                 {
-                    TriggerEventInContext<GetDeviceTimeEventArgs>((EventHandler<GetDeviceTimeEventArgs>)getDeviceTimeFailed, CurrentRequest.Parameters[0] as GetDeviceTimeEventArgs);
+                    TriggerEventInContext(getDeviceTimeFailed, CurrentRequest.Parameters[0] as GetDeviceTimeEventArgs);
                 }
                 this.waitForConfirmation = RequestType.None;
             }
             else if (line.StartsWith("ERROR"))
             {
-                TriggerEventInContext<GetDeviceTimeEventArgs>((EventHandler<GetDeviceTimeEventArgs>)getDeviceTimeFailed, CurrentRequest.Parameters[0] as GetDeviceTimeEventArgs);
+                TriggerEventInContext(getDeviceTimeFailed, CurrentRequest.Parameters[0] as GetDeviceTimeEventArgs);
                 this.waitForConfirmation = RequestType.None;
             }
         }

@@ -9,7 +9,7 @@ using System.Threading;
 // The core of RfidReader: constructors, the serial port, the request queue and its worker, the
 // dispatcher that hands each answer line to the Parse... method of the waiting request, the events
 // with their On... raisers, and the reader's state. The answer parsers and the public commands are
-// in RfidReader.cs, RfidReader.2.cs and RfidReader.3.cs.
+// in RfidReader.Answers.cs, RfidReader.Commands.cs and RfidReader.MemoryAndBattery.cs.
 //
 // Port settings: 115200 baud, 8 data bits, no parity, one stop bit, no handshake. The readers are
 // USB devices with a virtual COM port, where the baud rate does not limit the transfer; DtrEnable
@@ -1590,7 +1590,7 @@ public partial class RfidReader {
 
 
 
-	#region Parsers Of The Core
+	#region Scan Mode, LED And Reflect Parsers
 
 
 
@@ -1911,7 +1911,7 @@ public partial class RfidReader {
 
 	}
 
-	private void OnReadWriteTagMemRowProgress(ReadWriteTagMemProgressEventArgs e) { RaiseInContext(readWriteTagMemRowProgess, h => h(this, e)); }
+	private void OnReadWriteTagMemRowProgress(ReadWriteTagMemProgressEventArgs e) { RaiseInContext(readWriteTagMemRowProgress, h => h(this, e)); }
 
 	private void OnReceivedErrorMessage(StringEventArgs e) { RaiseInContext(receivedErrorMessage, h => h(this, e)); }
 
@@ -2141,7 +2141,7 @@ public partial class RfidReader {
 
 	public event EventHandler readTagMemoryFailed;
 
-	public event ReadWriteTagMemRowProgressEventHandler readWriteTagMemRowProgess;
+	public event ReadWriteTagMemRowProgressEventHandler readWriteTagMemRowProgress;
 
 	public event EventHandler readerResetSuccessful;
 

@@ -27,7 +27,7 @@ namespace ReaderManagement
             {
                 AntennaList.Add(antenna);
             }
-            // Weight 001 gives an antenna whose RSSI sum is not positive.
+            // The display uses this as the weight of an antenna whose RSSI sum is not positive.
             RssiResolution = 1;
             FirstSeen = DateTime.Now;
             LastUpdate = FirstSeen;

@@ -44,7 +44,7 @@ namespace TagToImage
             readerItem.Reader.switchModeSuccessful += new EventHandler(reader_switchModeSuccessful);
             readerItem.Reader.tagSystemInformationReceived += new EventHandler(reader_tagSystemInformationReceived);
             readerItem.Reader.tagSystemInformationNotReceived += new EventHandler(reader_tagSystemInformationNotReceived);
-            readerItem.Reader.readWriteTagMemRowProgess += new ReadWriteTagMemRowProgressEventHandler(reader_readWriteTagMemRowProgess);
+            readerItem.Reader.readWriteTagMemRowProgress += new ReadWriteTagMemRowProgressEventHandler(reader_readWriteTagMemRowProgress);
             readerItem.Reader.readTagMemorySuccessful += new EventHandler(reader_readTagMemorySuccessful);
             readerItem.Reader.readTagMemoryFailed += new EventHandler(reader_readTagMemoryFailed);
             readerItem.Reader.getReaderInformationsFailed += new EventHandler(reader_getReaderInformationsFailed);
@@ -93,7 +93,7 @@ namespace TagToImage
             readerItem.Reader.switchModeSuccessful -= new EventHandler(reader_switchModeSuccessful);
             readerItem.Reader.tagSystemInformationReceived -= new EventHandler(reader_tagSystemInformationReceived);
             readerItem.Reader.tagSystemInformationNotReceived -= new EventHandler(reader_tagSystemInformationNotReceived);
-            readerItem.Reader.readWriteTagMemRowProgess -= new ReadWriteTagMemRowProgressEventHandler(reader_readWriteTagMemRowProgess);
+            readerItem.Reader.readWriteTagMemRowProgress -= new ReadWriteTagMemRowProgressEventHandler(reader_readWriteTagMemRowProgress);
             readerItem.Reader.readTagMemorySuccessful -= new EventHandler(reader_readTagMemorySuccessful);
             readerItem.Reader.readTagMemoryFailed -= new EventHandler(reader_readTagMemoryFailed);
             readerItem.Reader.getReaderInformationsFailed -= new EventHandler(reader_getReaderInformationsFailed);
@@ -499,7 +499,7 @@ namespace TagToImage
         /// walks the second dimension. The early return on a read also skips the status update
         /// below.
         /// </summary>
-        private void reader_readWriteTagMemRowProgess(object sender, ReadWriteTagMemProgressEventArgs e)
+        private void reader_readWriteTagMemRowProgress(object sender, ReadWriteTagMemProgressEventArgs e)
         {
             int row;
             if (e.Read)

@@ -51,7 +51,7 @@ namespace ReaderManagement.Tests
             var writer = Open(standIn);
             var informed = new ManualResetEventSlim();
             writer.tagSystemInformationReceived += (s, e) => informed.Set();
-            writer.readWriteTagMemRowProgess += (s, e) => rows.Add(e);
+            writer.readWriteTagMemRowProgress += (s, e) => rows.Add(e);
             writer.ScanForTagSystemInformation();
             Assert.True(informed.Wait(5000), "tagSystemInformationReceived was not raised");
             Assert.Equal(30, writer.TagInformation.BlockCount);
@@ -78,7 +78,7 @@ namespace ReaderManagement.Tests
             var read = new ManualResetEventSlim();
             informed.Reset();
             reader.tagSystemInformationReceived += (s, e) => informed.Set();
-            reader.readWriteTagMemRowProgess += (s, e) => rows.Add(e);
+            reader.readWriteTagMemRowProgress += (s, e) => rows.Add(e);
             reader.readTagMemorySuccessful += (s, e) => read.Set();
             reader.ScanForTagSystemInformation();
             Assert.True(informed.Wait(5000), "tagSystemInformationReceived was not raised");
@@ -105,7 +105,7 @@ namespace ReaderManagement.Tests
             reader.readSelectedTagMemorySuccessful += (s, e) => { memories.Add(e); log.Add("read " + e.Uid); };
             reader.readSelectedTagMemoryFailed += (s, e) => log.Add("not read " + e.Msg);
             reader.readTagMemorySuccessful += (s, e) => log.Add("whole memory read");
-            reader.readWriteTagMemRowProgess += (s, e) => log.Add("row " + e.Row);
+            reader.readWriteTagMemRowProgress += (s, e) => log.Add("row " + e.Row);
 
             reader.WriteTagMemory(Uid, 0, new byte[] { 0x0D, 0x0A, 0xE9, 0x00, 0x41, 0x42 });
             reader.WriteTagMemory(Uid, 30, "xyz");     // two bytes past the 32 of the tag
