@@ -158,14 +158,7 @@ namespace TagToImage
                 this.trayImageSize = value;
                 // Point.Empty, that is 0×0, stands for an unknown size, and KnowTrayImageSize is
                 // derived from it.
-                if (value.IsEmpty)
-                {
-                    this.KnowTrayImageSize = false;
-                }
-                else
-                {
-                    this.KnowTrayImageSize = true;
-                }
+                this.KnowTrayImageSize = !value.IsEmpty;
                 this.NotifyPropertyChanged("TrayImageSize");
             }
         }
@@ -368,44 +361,44 @@ namespace TagToImage
             try
             {
                 // XmlWriter.Create overwrites any existing file.
-                System.Xml.XmlWriter TXT = System.Xml.XmlWriter.Create(READERCONFIGSFILEPATH);
+                System.Xml.XmlWriter xmlWriter = System.Xml.XmlWriter.Create(READERCONFIGSFILEPATH);
 
-                TXT.WriteStartElement("ReaderConfig");
+                xmlWriter.WriteStartElement("ReaderConfig");
                 foreach (ReaderConfig rCon in this.ReaderConfigs)
                 {
-                    TXT.WriteStartElement("Reader");
+                    xmlWriter.WriteStartElement("Reader");
                     //An Attribute with a reader's antennacount is written.
-                    TXT.WriteAttributeString("Antennas", rCon.Antennas.Count.ToString());
-                    TXT.WriteAttributeString("UseHeader", rCon.UseHeader.ToString());
+                    xmlWriter.WriteAttributeString("Antennas", rCon.Antennas.Count.ToString());
+                    xmlWriter.WriteAttributeString("UseHeader", rCon.UseHeader.ToString());
                     // When Header is omitted, the reader passes null for it.
                     if (rCon.Header != null)
                     {
-                        TXT.WriteAttributeString("Header", rCon.Header);
+                        xmlWriter.WriteAttributeString("Header", rCon.Header);
                     }
-                    TXT.WriteAttributeString("ID", rCon.Id);
+                    xmlWriter.WriteAttributeString("ID", rCon.Id);
                     foreach (AntennaConfig aC in rCon.Antennas)
                     {
                         //An element for each antenna is written.
-                        TXT.WriteStartElement("Antenna");
-                        TXT.WriteAttributeString("IsSelected", aC.IsSelected.ToString());
-                        TXT.WriteAttributeString("HasPositionOnGrid", aC.HasPositionOnGrid.ToString());
+                        xmlWriter.WriteStartElement("Antenna");
+                        xmlWriter.WriteAttributeString("IsSelected", aC.IsSelected.ToString());
+                        xmlWriter.WriteAttributeString("HasPositionOnGrid", aC.HasPositionOnGrid.ToString());
                         if (aC.HasPositionOnGrid)
                         {
-                            TXT.WriteAttributeString("GridPosLeft", aC.GridPositionLeft.ToString());
-                            TXT.WriteAttributeString("GridPosTop", aC.GridPositionTop.ToString());
+                            xmlWriter.WriteAttributeString("GridPosLeft", aC.GridPositionLeft.ToString());
+                            xmlWriter.WriteAttributeString("GridPosTop", aC.GridPositionTop.ToString());
                         }
-                        TXT.WriteAttributeString("HasPosition", aC.HasPosition.ToString());
+                        xmlWriter.WriteAttributeString("HasPosition", aC.HasPosition.ToString());
                         if (aC.HasPosition)
                         {
-                            TXT.WriteAttributeString("PosLeft", aC.PositionLeft.ToString());
-                            TXT.WriteAttributeString("PosTop", aC.PositionTop.ToString());
+                            xmlWriter.WriteAttributeString("PosLeft", aC.PositionLeft.ToString());
+                            xmlWriter.WriteAttributeString("PosTop", aC.PositionTop.ToString());
                         }
-                        TXT.WriteEndElement();
+                        xmlWriter.WriteEndElement();
                     }
-                    TXT.WriteEndElement();
+                    xmlWriter.WriteEndElement();
                 }
-                TXT.WriteEndElement();
-                TXT.Close();
+                xmlWriter.WriteEndElement();
+                xmlWriter.Close();
                 return true;
             }
             catch (System.Exception)
@@ -428,31 +421,29 @@ namespace TagToImage
                     return true;
                 }
 
-                // Attributes map to locals as ID to header, Header to useHeader and UseHeader to
-                // setting, and are passed to ReaderConfig in that order.
-                String useHeader = null;
                 String header = null;
-                bool setting = false;
+                String id = null;
+                bool useHeader = false;
                 ObservableCollection<AntennaConfig> aCs = new ObservableCollection<AntennaConfig>();
-                using System.Xml.XmlTextReader TXT = new System.Xml.XmlTextReader(READERCONFIGSFILEPATH);
-                TXT.XmlResolver = null;
-                while (TXT.Read())
+                using System.Xml.XmlTextReader xmlReader = new System.Xml.XmlTextReader(READERCONFIGSFILEPATH);
+                xmlReader.XmlResolver = null;
+                while (xmlReader.Read())
                 {
-                    if (TXT.NodeType == System.Xml.XmlNodeType.Element)
-                        if (TXT.Name == "Reader")
+                    if (xmlReader.NodeType == System.Xml.XmlNodeType.Element)
+                        if (xmlReader.Name == "Reader")
                         {
                             // The start of each Reader commits the previous one. It needs an ID
                             // and at least one antenna, and it is skipped if a reader with that Id
                             // is already in ReaderConfigs. The list is not cleared first, so the
                             // first entry for an Id wins.
-                            if (header != null)
+                            if (id != null)
                             {
                                 if (aCs.Count > 0)
                                 {
                                     bool found = false;
                                     foreach (ReaderConfig r in this.ReaderConfigs)
                                     {
-                                        if (r.Id == header)
+                                        if (r.Id == id)
                                         {
                                             found = true;
                                         }
@@ -460,35 +451,34 @@ namespace TagToImage
 
                                     if (!found)
                                     {
-                                        ReaderConfig rC = new ReaderConfig(header, aCs, setting, useHeader);
-                                        this.ReaderConfigs.Add(rC);
+                                        this.ReaderConfigs.Add(new ReaderConfig(id, aCs, useHeader, header));
                                     }
                                 }
                             }
-                            //Save header temporarily so a readerconfig is not added empty into the list.
-                            useHeader = null;
+                            //Save id temporarily so a readerconfig is not added empty into the list.
                             header = null;
-                            setting = false;
+                            id = null;
+                            useHeader = false;
                             aCs = new ObservableCollection<AntennaConfig>();
-                            while (TXT.MoveToNextAttribute())
+                            while (xmlReader.MoveToNextAttribute())
                             {
-                                switch (TXT.Name)
+                                switch (xmlReader.Name)
                                 {
                                     case "UseHeader":
-                                        setting = Convert.ToBoolean(TXT.Value);
+                                        useHeader = Convert.ToBoolean(xmlReader.Value);
                                         break;
                                     case "Header":
-                                        useHeader = TXT.Value;
+                                        header = xmlReader.Value;
                                         break;
                                     case "ID":
-                                        header = TXT.Value;
+                                        id = xmlReader.Value;
                                         break;
                                     default:
                                         break;
                                 }
                             }
                         }
-                        else if (TXT.Name == "Antenna")
+                        else if (xmlReader.Name == "Antenna")
                         {
                             // Flags default to false and missing positions stay NaN.
                             bool isSelected = false;
@@ -498,30 +488,30 @@ namespace TagToImage
                             bool hasGridPosition = false;
                             double xGridPos = double.NaN;
                             double yGridPos = double.NaN;
-                            while (TXT.MoveToNextAttribute())
+                            while (xmlReader.MoveToNextAttribute())
                             {
-                                switch (TXT.Name)
+                                switch (xmlReader.Name)
                                 {
                                     case "IsSelected":
-                                        isSelected = Convert.ToBoolean(TXT.Value);
+                                        isSelected = Convert.ToBoolean(xmlReader.Value);
                                         break;
                                     case "HasPositionOnGrid":
-                                        hasGridPosition = Convert.ToBoolean(TXT.Value);
+                                        hasGridPosition = Convert.ToBoolean(xmlReader.Value);
                                         break;
                                     case "GridPosLeft":
-                                        xGridPos = Convert.ToDouble(TXT.Value);
+                                        xGridPos = Convert.ToDouble(xmlReader.Value);
                                         break;
                                     case "GridPosTop":
-                                        yGridPos = Convert.ToDouble(TXT.Value);
+                                        yGridPos = Convert.ToDouble(xmlReader.Value);
                                         break;
                                     case "HasPosition":
-                                        hasPosition = Convert.ToBoolean(TXT.Value);
+                                        hasPosition = Convert.ToBoolean(xmlReader.Value);
                                         break;
                                     case "PosLeft":
-                                        xPos = Convert.ToDouble(TXT.Value);
+                                        xPos = Convert.ToDouble(xmlReader.Value);
                                         break;
                                     case "PosTop":
-                                        yPos = Convert.ToDouble(TXT.Value);
+                                        yPos = Convert.ToDouble(xmlReader.Value);
                                         break;
                                     default:
                                         break;
@@ -535,14 +525,14 @@ namespace TagToImage
                 }
                 // The last reader has no following Reader element, so it is committed here under
                 // the same rules.
-                if (header != null)
+                if (id != null)
                 {
                     if (aCs.Count > 0)
                     {
                         bool found = false;
                         foreach (ReaderConfig r in this.ReaderConfigs)
                         {
-                            if (r.Id == header)
+                            if (r.Id == id)
                             {
                                 found = true;
                             }
@@ -550,12 +540,11 @@ namespace TagToImage
 
                         if (!found)
                         {
-                            ReaderConfig rC = new ReaderConfig(header, aCs, setting, useHeader);
-                            this.ReaderConfigs.Add(rC);
+                            this.ReaderConfigs.Add(new ReaderConfig(id, aCs, useHeader, header));
                         }
                     }
                 }
-                TXT.Close();
+                xmlReader.Close();
                 return true;
             }
             catch (Exception)
@@ -579,19 +568,19 @@ namespace TagToImage
 
             try
             {
-                System.Xml.XmlWriter TXT = System.Xml.XmlWriter.Create(TAGCONFIGSFILEPATH);
+                System.Xml.XmlWriter xmlWriter = System.Xml.XmlWriter.Create(TAGCONFIGSFILEPATH);
 
-                TXT.WriteStartElement("TagConfig");
+                xmlWriter.WriteStartElement("TagConfig");
                 foreach (TagConfig tC in this.TagConfigs)
                 {
-                    TXT.WriteStartElement("Tag");
+                    xmlWriter.WriteStartElement("Tag");
                     // ReadTagConfigs drops a Tag that lacks either the URI or the UID attribute.
-                    TXT.WriteAttributeString("URI", tC.ImageUri);
-                    TXT.WriteAttributeString("UID", tC.Uid);
-                    TXT.WriteEndElement();
+                    xmlWriter.WriteAttributeString("URI", tC.ImageUri);
+                    xmlWriter.WriteAttributeString("UID", tC.Uid);
+                    xmlWriter.WriteEndElement();
                 }
-                TXT.WriteEndElement();
-                TXT.Close();
+                xmlWriter.WriteEndElement();
+                xmlWriter.Close();
                 return true;
             }
             catch (System.Exception)
@@ -623,26 +612,26 @@ namespace TagToImage
                     File.Create(TAGCONFIGSFILEPATH).Dispose();
                     return true;
                 }
-                using System.Xml.XmlTextReader TXT = new System.Xml.XmlTextReader(TAGCONFIGSFILEPATH);
-                TXT.XmlResolver = null;
-                while (TXT.Read())
+                using System.Xml.XmlTextReader xmlReader = new System.Xml.XmlTextReader(TAGCONFIGSFILEPATH);
+                xmlReader.XmlResolver = null;
+                while (xmlReader.Read())
                 {
-                    if (TXT.NodeType == System.Xml.XmlNodeType.Element)
-                        if (TXT.Name == "Tag")
+                    if (xmlReader.NodeType == System.Xml.XmlNodeType.Element)
+                        if (xmlReader.Name == "Tag")
                         {
                             //Stays null if the uid could not be read.
                             string uid = null;
                             //If a URI attribute for an image is found, it is saved temporarily.
                             string imgUri = null;
-                            while (TXT.MoveToNextAttribute())
+                            while (xmlReader.MoveToNextAttribute())
                             {
-                                switch (TXT.Name)
+                                switch (xmlReader.Name)
                                 {
                                     case "UID":
-                                        uid = TXT.Value;
+                                        uid = xmlReader.Value;
                                         break;
                                     case "URI":
-                                        imgUri = TXT.Value;
+                                        imgUri = xmlReader.Value;
                                         break;
                                     default:
                                         break;
@@ -658,7 +647,7 @@ namespace TagToImage
                             }
                         }
                 }
-                TXT.Close();
+                xmlReader.Close();
                 return true;
             }
             catch (System.Exception)
@@ -683,7 +672,7 @@ namespace TagToImage
 
                 // A null background setting becomes "", and the setter writes that "" back into
                 // the settings.
-                DisplayBackgroundImage = (Properties.Settings.Default.BackgroundImg != null) ? Properties.Settings.Default.BackgroundImg : "";
+                DisplayBackgroundImage = Properties.Settings.Default.BackgroundImg ?? "";
                 DisplayBackgroundStretch = (Stretch)Properties.Settings.Default.BackgroundStretch;
                 DefaultImageUri = Properties.Settings.Default.DefaultImageUri;
 

@@ -8,7 +8,7 @@ namespace TagToImage
     /// The grid layout. The defaults are 3 by 3 cells, margins of 50 and spacing of 200 on both
     /// axes.
     /// </summary>
-    public class GridConfig : Object, INotifyPropertyChanged
+    public class GridConfig : INotifyPropertyChanged
     {
         public const int MAXGRIDDIM = 50;
         public const int MAXANTPOSXY = 10000;

@@ -159,59 +159,59 @@ namespace TagToImage
             if (e.NewValue is ReaderItem)
             {
                  // My selection is out of initial treeview, so the old selection in the treeview has to be deleted
-                 try { ((LocalReaderTVI.ItemContainerGenerator.ContainerFromItem((sender as TreeView).SelectedItem) as TreeViewItem) as TreeViewItem).IsSelected = false; 
+                 try { (LocalReaderTVI.ItemContainerGenerator.ContainerFromItem((sender as TreeView).SelectedItem) as TreeViewItem).IsSelected = false; 
                        (sender as TreeView).Focus(); 
                  }
                  catch (Exception) { }
 
-                ReaderItem ti = (ReaderItem)e.NewValue;
+                ReaderItem readerItem = (ReaderItem)e.NewValue;
 
                 if (IsShiftPressed && IsCtrlPressed)
                     return;
 
                 if (IsShiftPressed) // Shift is Pressed only
                 {
-                    ti.Show = !ti.Show;
+                    readerItem.Show = !readerItem.Show;
                     // A ReaderItem is kept in displayedReader while it is shown or selected. A
                     // selected reader is already in the list, so toggling Show only changes the
                     // list when the reader is not selected.
-                    if (ti.Show && !ti.IsSelected)
+                    if (readerItem.Show && !readerItem.IsSelected)
                     {                      
-                        displayedReader.Add(ti);
-                        ModifyTagDisplay(ti);
+                        displayedReader.Add(readerItem);
+                        ModifyTagDisplay(readerItem);
                     }
-                    else if (!ti.Show && !ti.IsSelected)
+                    else if (!readerItem.Show && !readerItem.IsSelected)
                     {
-                        displayedReader.Remove(ti);
-                        ModifyTagDisplay(ti);
+                        displayedReader.Remove(readerItem);
+                        ModifyTagDisplay(readerItem);
                     }
                 }
-                else if (!ti.IsSelected) // Nothing is pressed
+                else if (!readerItem.IsSelected) // Nothing is pressed
                 {
                     DeselectReaderTVI();
-                    ti.IsSelected = true;
-                    SelectedReader = ti;
+                    readerItem.IsSelected = true;
+                    SelectedReader = readerItem;
                     UpdateTrayCollection(); 
                    
                     // A reader that is already shown is already in displayedReader and must not be
                     // added twice.
-                    if (!ti.Show)
+                    if (!readerItem.Show)
                     {
-                        displayedReader.Add(ti);
-                        ModifyTagDisplay(ti); 
+                        displayedReader.Add(readerItem);
+                        ModifyTagDisplay(readerItem); 
                     }
                 }
                 else if (IsCtrlPressed) // Ctrl is pressed only
                 {
-                    ti.IsSelected = false;
+                    readerItem.IsSelected = false;
                     SetSelectedReaderToNull();
                     ResetTrayCollection();
                     // A reader that is still shown stays in displayedReader after it is
                     // deselected.
-                    if (!ti.Show)
+                    if (!readerItem.Show)
                     {
-                        displayedReader.Remove(ti);
-                        ModifyTagDisplay(ti);
+                        displayedReader.Remove(readerItem);
+                        ModifyTagDisplay(readerItem);
                     }
                 }
             }
@@ -219,7 +219,7 @@ namespace TagToImage
             {                    
 
                 // My selection is out of initial treeview, so the old selection in the treeview has to be deleted
-                 try { ((LocalHidReaderTVI.ItemContainerGenerator.ContainerFromItem((sender as TreeView).SelectedItem) as TreeViewItem) as TreeViewItem).IsSelected = false; 
+                 try { (LocalHidReaderTVI.ItemContainerGenerator.ContainerFromItem((sender as TreeView).SelectedItem) as TreeViewItem).IsSelected = false; 
                        (sender as TreeView).Focus(); 
                  }
                  catch (Exception) { }
@@ -246,7 +246,7 @@ namespace TagToImage
             {
 
                 // My selection is out of initial treeview, so the old selection in the treeview has to be deleted
-                try { ((LocalSelretecReaderTVI.ItemContainerGenerator.ContainerFromItem((sender as TreeView).SelectedItem) as TreeViewItem) as TreeViewItem).IsSelected = false;
+                try { (LocalSelretecReaderTVI.ItemContainerGenerator.ContainerFromItem((sender as TreeView).SelectedItem) as TreeViewItem).IsSelected = false;
                 (sender as TreeView).Focus(); 
                 }
                 catch (Exception) { }
@@ -574,10 +574,10 @@ namespace TagToImage
                         return;
                     else
                     {
-                        DataObject dataObject = new DataObject((AntennaItem)((TreeViewItem)dep).Header);
+                        DataObject dataObject = new DataObject(((TreeViewItem)dep).Header);
                         // The Link effect matches the effect set by the canvas drag handlers.
                         // DoDragDrop returns only when the drag ends.
-                        DragDrop.DoDragDrop((TreeViewItem)dep, dataObject, DragDropEffects.Link);
+                        DragDrop.DoDragDrop(dep, dataObject, DragDropEffects.Link);
                     }
                 }
             }
@@ -784,8 +784,8 @@ namespace TagToImage
                     if (dep == null)
                         return;
                     
-                    DataObject dataObject = new DataObject((AntennaItem)(dep as ListBoxItem).Content);
-                    DragDrop.DoDragDrop((ListBoxItem)dep, dataObject, DragDropEffects.Link);                    
+                    DataObject dataObject = new DataObject((dep as ListBoxItem).Content);
+                    DragDrop.DoDragDrop(dep, dataObject, DragDropEffects.Link);                    
                 }
             }
         }
@@ -907,8 +907,8 @@ namespace TagToImage
             double yPos = 0, xPos = 0;
             foreach (GridAntennaGroup grAtt in grpLst)
             {
-                xPos += (double)grAtt.HorizontalPosition / (double)grpLst.Count;
-                yPos += (double)grAtt.VerticalPosition / (double)grpLst.Count;
+                xPos += (double)grAtt.HorizontalPosition / grpLst.Count;
+                yPos += (double)grAtt.VerticalPosition / grpLst.Count;
             }
             // When the position has not changed, the tag keeps its current group. Otherwise it
             // leaves that group before joining another, so it is never listed in two groups.
@@ -942,7 +942,7 @@ namespace TagToImage
                     break;
                 }
             }
-            if (foundGroup == false)
+            if (!foundGroup)
             {
                 GridTagGroup gtg = new GridTagGroup(yPos, xPos, this.config.GridConfiguration);
                 gtg.Tags.Add(tag);

@@ -47,7 +47,7 @@ namespace TagToImage
 
         internal ObservableCollection<RfidReaderTI_LF_MDR2> sensorItemList;
         private int cnt;
-        private int measurementresolution;
+        private int measurementResolution;
 
         private SensorMeasurementCollection _sensorMeasurementCollection;
         private readonly Color[] readerColors = {
@@ -55,7 +55,7 @@ namespace TagToImage
             Color.FromArgb(255, 255,212,173), Color.FromArgb(255,204,153,255), Color.FromArgb(255,153,204,0)
         };
         private Dictionary<string, short> SetLEDRetryCounter = new Dictionary<string, short>();
-        private short currentColor;
+        private short nextColorIndex;
 
         internal ObservableCollection<HidReaderItem> HidReaderItemList;
 
@@ -130,16 +130,14 @@ namespace TagToImage
         private bool setTrayLastItemPosition = false;
         #endregion TrayRegion
 
-        ////============= Eventhandler ===========================//
         public MainWindow()
         {
             InitializeComponent();
-            Assembly assembly = Assembly.GetEntryAssembly();
             // RootDirectory is the folder of the started executable, not the current working
             // directory.
-            RootDirectory = Path.GetDirectoryName(assembly.Location);
+            RootDirectory = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
-            StateChanged += MainWindowNew_StateChanged;
+            StateChanged += MainWindow_StateChanged;
 
             InitializeManager();
 
@@ -177,7 +175,7 @@ namespace TagToImage
                                                as SensorMeasurementCollection;
 
             // Sample count after which the chart switches from growing to shifting.
-            Measurementresolution = 25;
+            MeasurementResolution = 25;
 
             AntennaTreeView.DataContext = readerItemList;
 
@@ -230,25 +228,25 @@ namespace TagToImage
             InputBinding ib = new InputBinding(ClearTagListCommand, kg);
             InputBindings.Add(ib);
 
-            Loaded += MainWindowNew_Loaded;
-            Closing += MainWindowNew_Closing;
+            Loaded += MainWindow_Loaded;
+            Closing += MainWindow_Closing;
         }
 
-        private void MainWindowNew_StateChanged(object sender, EventArgs e)
+        private void MainWindow_StateChanged(object sender, EventArgs e)
         {
             // Minimizing also stores false here, so a window minimized from maximized is saved as
             // not maximized.
             Settings.Default.IsMaximized = WindowState == WindowState.Maximized;
         }
 
-        private void MainWindowNew_Loaded(object sender, RoutedEventArgs e)
+        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // Scanning starts only after the configuration is loaded and the window exists; the
             // reader collections it fills are created in the constructor.
             Config.LoadAll();
             manager.ScanOnce();
         }
-        private void MainWindowNew_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void MainWindow_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Child windows close first, then the configuration is saved, and only then are the
             // reader ports closed.
@@ -440,10 +438,10 @@ namespace TagToImage
 
             manager.LF.LFreaderListChanged += LF_LFreaderListChanged;
         }
-        private int Measurementresolution
+        private int MeasurementResolution
         {
-            get { return measurementresolution; }
-            set { measurementresolution = value; }
+            get { return measurementResolution; }
+            set { measurementResolution = value; }
         }
 
         private void LF_LFreaderListChanged(object sender, LFReaderListChangedEventArgs e)
@@ -471,19 +469,19 @@ namespace TagToImage
         }
 
         /// <summary>
-        /// Collects one sample per call. Until cnt passes measurementresolution the chart only
+        /// Collects one sample per call. Until cnt passes measurementResolution the chart only
         /// grows (cnt rises 0 to 26 with the value 25), then each new sample is added and the
         /// oldest removed, so the point count stays fixed from then on. Any exception is swallowed,
         /// so this handler never throws back into the reader.
         /// </summary>
-        private void AddSensorData(object sender, double hum, double temp, double tt)
+        private void AddSensorData(object sender, double hum, double temp, double timeOffset)
         {
             try
             {
                 
-                // Reads the field directly, so Measurementresolution must be set before the first
+                // Reads the field directly, so MeasurementResolution must be set before the first
                 // sample arrives.
-                if (cnt > measurementresolution)
+                if (cnt > measurementResolution)
                 {
                     // double.MinValue marks an unreadable sample: both labels show "unknown",
                     // nothing is charted and cnt does not advance.
@@ -501,13 +499,13 @@ namespace TagToImage
                         temp = Math.Round(temp, 1);
                         HumValue.Content = hum.ToString("##.0") + " %";
                         TempValue.Content = temp.ToString("##.0") + " °C";
-                        // Time is tt + cnt; cnt no longer changes once the window is full, so
+                        // Time is timeOffset + cnt; cnt no longer changes once the window is full, so
                         // every later sample gets the same Time before TimeStep is called.
                         _sensorMeasurementCollection.Add(new SensorMeasurement
                         {
                             Humidity = hum,
                             Temperature = temp,
-                            Time = (tt + (cnt))
+                            Time = timeOffset + cnt
                         });
                         _sensorMeasurementCollection.RemoveAt(0);
                         _sensorMeasurementCollection.TimeStep();
@@ -530,7 +528,7 @@ namespace TagToImage
                         {
                             Humidity = hum,
                             Temperature = temp,
-                            Time = (tt + (cnt))
+                            Time = timeOffset + cnt
                         });
                         // Only counted samples move toward the window limit; unknown readings
                         // never do.
@@ -550,9 +548,9 @@ namespace TagToImage
         /// </summary>
         private Color GetNextColor()
         {
-            if (currentColor == readerColors.Length)
-                currentColor = 0;
-            return readerColors[currentColor++];
+            if (nextColorIndex == readerColors.Length)
+                nextColorIndex = 0;
+            return readerColors[nextColorIndex++];
         }
         private void manager_scanCompleted(object sender, ScanCompletedEventArgs e)
         {

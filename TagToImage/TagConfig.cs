@@ -56,7 +56,7 @@ namespace TagToImage
             this.Uid = uid;
             // A null image is stored as an empty string, the same "no image" value that Reset and
             // RemoveTagImage use.
-            this.ImageUri = imageUri == null ? "" : imageUri;
+            this.ImageUri = imageUri ?? "";
             this.IsSaved = isSaved;
         }
 

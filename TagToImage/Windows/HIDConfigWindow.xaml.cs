@@ -96,7 +96,7 @@ namespace TagToImage.Windows
         /// Stops at the first command register holding an unknown code, which includes the 0xF0 end
         /// marker. Slots after it stay unset, so CopyTempToList ends there.
         /// </summary>
-        private void readHIDConfigRegister()
+        private void ReadHIDConfigRegister()
         {
             for (int p = 0; p < tempConfigs.Length; p++) {
                 tempConfigs[p] = new HIDConfigPair();
@@ -138,12 +138,11 @@ namespace TagToImage.Windows
         }
 
         /// <summary>
-        /// writeSuccessful is set when any SetConfigRegister call returns false, so it flags a
-        /// failure.
+        /// writeFailed is set when any SetConfigRegister call returns false.
         /// </summary>
         private void WriteHIDConfigRegister()
         {
-            bool writeSuccessful = false;
+            bool writeFailed = false;
             byte content = 0;
 
             // Copy and write the commands
@@ -167,29 +166,29 @@ namespace TagToImage.Windows
 
                 // Write command
                 if (!hidReaderItem.Reader.SetConfigRegister((byte)(128 + p * 2), content)) {
-                    writeSuccessful = true;
+                    writeFailed = true;
                 }
 
                 // Write argument
                 if (!hidReaderItem.Reader.SetConfigRegister((byte)(128 + p * 2 + 1), commands[p].Argument)) {
-                    writeSuccessful = true;
+                    writeFailed = true;
                 }
             }
 
             // Add the end command - if it is the max listed commands, then there is no need
             if (commands.Count != 16) {
                 // Write fourbit 15 (F)
-                if (!hidReaderItem.Reader.SetConfigRegister((byte)(128 + commands.Count * 2), (byte)15 << 4)) {
-                    writeSuccessful = true;
+                if (!hidReaderItem.Reader.SetConfigRegister((byte)(128 + commands.Count * 2), 15 << 4)) {
+                    writeFailed = true;
                 }
 
                 // Write second match argument for HID device - must be null
                 if (!hidReaderItem.Reader.SetConfigRegister((byte)(128 + commands.Count * 2 + 1), 0)) {
-                    writeSuccessful = true;
+                    writeFailed = true;
                 }
             }
 
-            if (!writeSuccessful) {
+            if (!writeFailed) {
                 StatusLabel.Content = "Write OK";
             }
             else {
@@ -256,7 +255,7 @@ namespace TagToImage.Windows
                     143, 144, 145, 146, 147, 148, 149, 150, 151, 152, 153, 154, 155, 156, 157, 158, 159 });
             }
             else { // HID Reader mode
-                readHIDConfigRegister();
+                ReadHIDConfigRegister();
             }
         }
 
@@ -385,8 +384,8 @@ namespace TagToImage.Windows
             // gives an empty list.
             if (commands.Count == 0) {
                 waitForWriteCount = 2;
-                readerItem.Reader.WriteConfigRegister((byte)128, (byte)0);
-                readerItem.Reader.WriteConfigRegister((byte)129, (byte)0);
+                readerItem.Reader.WriteConfigRegister(128, 0);
+                readerItem.Reader.WriteConfigRegister(129, 0);
             }
             else {
                 // Add two for the End match command
@@ -399,29 +398,29 @@ namespace TagToImage.Windows
                 for (int p = 0; p < commands.Count; p++) {
                     // Write the command data
                     if (commands[p].Command == 0) {
-                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), (byte)16);
+                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), 16);
                     }
                     else if (commands[p].Command == 1) {
-                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), (byte)32);
+                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), 32);
                     }
                     else if (commands[p].Command == 2) {
-                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), (byte)48);
+                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), 48);
                     }
                     else if (commands[p].Command == 3) {
-                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), (byte)64);
+                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), 64);
                     }
                     else if (commands[p].Command == 4) {
-                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), (byte)80);
+                        readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2), 80);
                     }
 
                     // Write argument
-                    readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2 + 1), (byte)commands[p].Argument);
+                    readerItem.Reader.WriteConfigRegister((byte)(128 + p * 2 + 1), commands[p].Argument);
                 }
 
                 // Add the end command - if it is the max listed commands, then there is no need
                 if (commands.Count != 16) {
                     // Write fourbit 15 (F)
-                    readerItem.Reader.WriteConfigRegister((byte)(128 + commands.Count * 2), (byte)15 << 4);
+                    readerItem.Reader.WriteConfigRegister((byte)(128 + commands.Count * 2), 15 << 4);
 
                     // Write second match argument for HID device - must be null
                     readerItem.Reader.WriteConfigRegister((byte)(128 + commands.Count * 2 + 1), 0);

@@ -134,122 +134,120 @@ namespace TagToImage.Windows
             // including the case where no radio button is checked. IsChecked is a bool?, so
             // HasValue is tested before Value. Every add and remove handler below repeats this
             // expression, so a change to the step rules has to be made in all of them.
-            conf.VerticalSpacing = conf.VerticalSpacing - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.VerticalSpacing = conf.VerticalSpacing - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void verticalSpacingAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.VerticalSpacing = conf.VerticalSpacing + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.VerticalSpacing = conf.VerticalSpacing + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void verticalMarginRemove_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.VerticalMargin = conf.VerticalMargin - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.VerticalMargin = conf.VerticalMargin - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void verticalMarginAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.VerticalMargin = conf.VerticalMargin + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.VerticalMargin = conf.VerticalMargin + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void HorizontalSpacingRemove_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.HorizontalSpacing = conf.HorizontalSpacing - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.HorizontalSpacing = conf.HorizontalSpacing - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void HorizontalSpacingAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.HorizontalSpacing = conf.HorizontalSpacing + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.HorizontalSpacing = conf.HorizontalSpacing + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void HorizontalMarginRemove_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.HorizontalMargin = conf.HorizontalMargin - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.HorizontalMargin = conf.HorizontalMargin - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void HorizontalMarginAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.HorizontalMargin = conf.HorizontalMargin + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.HorizontalMargin = conf.HorizontalMargin + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void ImageHorizontalMarginRemove_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.ImageHorizontalMargin = conf.ImageHorizontalMargin - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.ImageHorizontalMargin = conf.ImageHorizontalMargin - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void ImageHorizontalMarginAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.ImageHorizontalMargin = conf.ImageHorizontalMargin + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.ImageHorizontalMargin = conf.ImageHorizontalMargin + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void ImageVerticalMarginRemove_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.ImageVerticalMargin = conf.ImageVerticalMargin - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.ImageVerticalMargin = conf.ImageVerticalMargin - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void ImageVerticalMarginAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.ImageVerticalMargin = conf.ImageVerticalMargin + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.ImageVerticalMargin = conf.ImageVerticalMargin + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void ImageHeightRemove_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.ImageHeight = conf.ImageHeight - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.ImageHeight = conf.ImageHeight - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void ImageHeightAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.ImageHeight = conf.ImageHeight + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.ImageHeight = conf.ImageHeight + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void ImageWidthRemove_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.ImageWidth = conf.ImageWidth - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.ImageWidth = conf.ImageWidth - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void ImageWidthAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.ImageWidth = conf.ImageWidth + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.ImageWidth = conf.ImageWidth + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void LEDBorderThicknessRemove_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.LEDBorderThickness = conf.LEDBorderThickness - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.LEDBorderThickness = conf.LEDBorderThickness - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void LEDBorderThicknessAdd_Click(object sender, RoutedEventArgs e)
         {
             TrayConfig conf = mainGui.Config.TrayConfiguration;
-            conf.LEDBorderThickness = conf.LEDBorderThickness + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            conf.LEDBorderThickness = conf.LEDBorderThickness + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void TrayTagSizeRemove_Click(object sender, RoutedEventArgs e)
         {
             // Tag size is stored on MainWindow instead of TrayConfig, so it is changed there.
-            MainWindow conf = mainGui;
-            conf.TrayTagSize = conf.TrayTagSize - (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            mainGui.TrayTagSize = mainGui.TrayTagSize - (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
 
         private void TrayTagSizeAdd_Click(object sender, RoutedEventArgs e)
         {
-            MainWindow conf = mainGui;
-            conf.TrayTagSize = conf.TrayTagSize + (StepSize1.IsChecked.HasValue && StepSize1.IsChecked.Value ? 1 : (StepSize01.IsChecked.HasValue && StepSize01.IsChecked.Value ? 0.1 : 0.01));
+            mainGui.TrayTagSize = mainGui.TrayTagSize + (StepSize1.IsChecked == true ? 1 : (StepSize01.IsChecked == true ? 0.1 : 0.01));
         }
     }
 }
