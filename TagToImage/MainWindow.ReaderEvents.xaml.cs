@@ -125,15 +125,15 @@ namespace TagToImage
         {
             if (e.Action == ReaderListAction.ReaderAdded)
             {
-                SelretecReaderItem readerListViewItems = new SelretecReaderItem(e.Reader);
-                e.Reader.objRef = readerListViewItems;
-                selretecReaderItemList.Add(readerListViewItems);
+                SelretecReaderItem readerItem = new SelretecReaderItem(e.Reader);
+                e.Reader.objRef = readerItem;
+                selretecReaderItemList.Add(readerItem);
                 // The item is in the list and objRef is set before its events are hooked, because
                 // selretecReader_tagChanged resolves the item through objRef.
-                AddEventListener(readerListViewItems);
+                AddEventListener(readerItem);
                 // SelretecReaderAvailable turns true with the first reader and false again only when
                 // the list becomes empty.
-                if (SelretecReaderAvailable == false)
+                if (!SelretecReaderAvailable)
                 {
                     SelretecReaderAvailable = true;
                 }
@@ -198,7 +198,7 @@ namespace TagToImage
             SelretecReader reader = sender as SelretecReader;
             SelretecReaderItem rlvi = reader.objRef as SelretecReaderItem;
 
-            // ADD and NEW are handled the same way. A Uid already in TagItems is ignored, so
+            // TagAdded and TagUpdated are handled the same way. A Uid already in TagItems is ignored, so
             // TagCount never counts a tag twice.
             if (e.Action == TagListAction.TagAdded || e.Action == TagListAction.TagUpdated)
             {
@@ -212,7 +212,7 @@ namespace TagToImage
                     }
                 }
 
-                if(itemFound == false)
+                if(!itemFound)
                 {
                     TagItem tagItem = new TagItem(e.Tag, null, rlvi);
                     LinkTagConfig(tagItem);
@@ -271,18 +271,17 @@ namespace TagToImage
 
                         // GetUpperBound returns the last index, not the length, hence the <= in
                         // the loops. For a 4 by 8 array the bounds are 3 and 7.
-                        int byteCount = mem.GetUpperBound(0);
-                        int blockCount = mem.GetUpperBound(1);
+                        int lastBlock = mem.GetUpperBound(0);
+                        int lastByte = mem.GetUpperBound(1);
                         
-                        for (int i = mem.GetLowerBound(0); i <= byteCount; i++)
+                        for (int i = mem.GetLowerBound(0); i <= lastBlock; i++)
                         {
-                            for (int j = mem.GetLowerBound(1); j <= blockCount; j++)
+                            for (int j = mem.GetLowerBound(1); j <= lastByte; j++)
                             {
-                                TagMemoryItem tmi = mem[i, j];
-                                // After a successful write every byte is marked NEW and the memory
-                                // string is rebuilt. On failure the bytes go back to OLD and the
-                                // string is left as it was.
-                                tmi.Status = MemoryByteStatus.WriteOk;
+                                // After a successful write every byte is marked WriteOk and the
+                                // memory string is rebuilt. On failure the bytes are marked
+                                // WriteError and the string is left as it was.
+                                mem[i, j].Status = MemoryByteStatus.WriteOk;
                             }
                         }
                     }
@@ -305,15 +304,14 @@ namespace TagToImage
                     {
                         TagMemoryItem[,] mem = tagItem.MemCollection;
 
-                        int byteCount = mem.GetUpperBound(0);
-                        int blockCount = mem.GetUpperBound(1);
+                        int lastBlock = mem.GetUpperBound(0);
+                        int lastByte = mem.GetUpperBound(1);
 
-                        for (int i = mem.GetLowerBound(0); i <= byteCount; i++)
+                        for (int i = mem.GetLowerBound(0); i <= lastBlock; i++)
                         {
-                            for (int j = mem.GetLowerBound(1); j <= blockCount; j++)
+                            for (int j = mem.GetLowerBound(1); j <= lastByte; j++)
                             {
-                                TagMemoryItem tmi = mem[i, j];
-                                tmi.Status = MemoryByteStatus.WriteError;
+                                mem[i, j].Status = MemoryByteStatus.WriteError;
                             }
                         }
                     }
@@ -495,13 +493,13 @@ namespace TagToImage
         }
 
         /// <summary>
-        /// e.Row indexes the first dimension of both TagMemory arrays; the loop variable named row
-        /// walks the second dimension. The early return on a read also skips the status update
+        /// e.Row indexes the first dimension of both TagMemory arrays; byteIndex walks the second
+        /// dimension. The early return on a read also skips the status update
         /// below.
         /// </summary>
         private void reader_readWriteTagMemRowProgress(object sender, ReadWriteTagMemProgressEventArgs e)
         {
-            int row;
+            int byteIndex;
             if (e.Read)
             {
                 // The copy is made under the reader's own tagMemoryLock, the lock it exposes for
@@ -515,9 +513,9 @@ namespace TagToImage
                         return;
                     }
 
-                    for (row = 0; row < ((sender as RfidReader).objRef as ReaderItem).TagMemory.GetLength(1); row++)
+                    for (byteIndex = 0; byteIndex < ((sender as RfidReader).objRef as ReaderItem).TagMemory.GetLength(1); byteIndex++)
                     {
-                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Element = (sender as RfidReader).TagMemory[e.Row, row];
+                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, byteIndex].Element = (sender as RfidReader).TagMemory[e.Row, byteIndex];
                     }
                 }
             }
@@ -531,22 +529,22 @@ namespace TagToImage
                     return;
                 }
 
-                // Status mapping: READING stays READING, WRITING becomes NEW, ERASING stays
-                // ERASING. Any other progress value leaves the cells unchanged. This runs for
+                // Status mapping: READING sets Reading, WRITING sets WriteOk, ERASING sets
+                // Erasing. Any other progress value leaves the cells unchanged. This runs for
                 // reads and writes alike.
-                for (row = 0; row < ((sender as RfidReader).objRef as ReaderItem).TagMemory.GetLength(1); row++)
+                for (byteIndex = 0; byteIndex < ((sender as RfidReader).objRef as ReaderItem).TagMemory.GetLength(1); byteIndex++)
                 {
                     if ((sender as RfidReader).TagMemoryReadWriteProgress[e.Row] == (byte)RfidReader.TagMemOperationStatus.READING)
                     {
-                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.Reading;
+                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, byteIndex].Status = MemoryByteStatus.Reading;
                     }
                     else if ((sender as RfidReader).TagMemoryReadWriteProgress[e.Row] == (byte)RfidReader.TagMemOperationStatus.WRITING)
                     {
-                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.WriteOk;
+                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, byteIndex].Status = MemoryByteStatus.WriteOk;
                     }
                     else if ((sender as RfidReader).TagMemoryReadWriteProgress[e.Row] == (byte)RfidReader.TagMemOperationStatus.ERASING)
                     {
-                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, row].Status = MemoryByteStatus.Erasing;
+                        ((sender as RfidReader).objRef as ReaderItem).TagMemory[e.Row, byteIndex].Status = MemoryByteStatus.Erasing;
                     }
                 }
             }
@@ -623,7 +621,7 @@ namespace TagToImage
             ri.PacketsToSend = (sender as RfidReader).TotalUpdatePackets;
             // The progress window is opened with Show, not ShowDialog, so this window keeps
             // handling the progress events that update it.
-            TagToImage.Windows.FWUpdateProgressWindow fupw = new Windows.FWUpdateProgressWindow(ri);
+            FWUpdateProgressWindow fupw = new FWUpdateProgressWindow(ri);
             fupw.ResizeMode = ResizeMode.CanMinimize;
             fupw.Show();
         }
@@ -664,7 +662,7 @@ namespace TagToImage
         {
             // Only menu items whose Tag holds a ReaderItem open the dialog; any other sender does
             // nothing.
-            if (sender != null && sender is MenuItem && (sender as MenuItem).Tag != null && (sender as MenuItem).Tag is ReaderItem)
+            if (sender is MenuItem && (sender as MenuItem).Tag is ReaderItem)
             {
                 RenameReaderHeader rrh = new RenameReaderHeader((sender as MenuItem).Tag as ReaderItem);
                 rrh.ResizeMode = ResizeMode.NoResize;
@@ -674,7 +672,7 @@ namespace TagToImage
 
         private void ChangeColor_Click(object sender, RoutedEventArgs e)
         {
-            if (sender != null && sender is MenuItem && (sender as MenuItem).Tag != null && (sender as MenuItem).Tag is ReaderItem)
+            if (sender is MenuItem && (sender as MenuItem).Tag is ReaderItem)
             {
                 ColorPickerWindow cpw = new ColorPickerWindow((sender as MenuItem).Tag as ReaderItem);
                 cpw.ResizeMode = ResizeMode.NoResize;
@@ -710,8 +708,7 @@ namespace TagToImage
             // Unlike tag changes, this adds tags without checking Uids and without displaying
             // them. Call it only while TagItems holds none of these tags, or they are counted
             // twice.
-            List<RfidTag> tempTagList = rtvi.Reader.GetTagList();
-            foreach (RfidTag tag in tempTagList)
+            foreach (RfidTag tag in rtvi.Reader.GetTagList())
             {
                 TagItem tagItem = new TagItem(tag, rtvi.Reader, null,  rtvi);
                 this.LinkTagConfig(tagItem);

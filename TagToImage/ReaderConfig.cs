@@ -31,15 +31,15 @@ namespace TagToImage
 
         #region Constructors
 
-        public ReaderConfig(string id, int antCount, string Header)
+        public ReaderConfig(string id, int antCount, string header)
         {
             this.Id = id;
 
             // Null and empty headers both mean no header.
-            if ((Header != null) && (Header != ""))
+            if ((header != null) && (header != ""))
             {
                 UseHeader = true;
-                this.Header = Header;
+                this.Header = header;
             }
             else
             {
@@ -186,14 +186,14 @@ namespace TagToImage
                 return null;
             }
 
-            ObservableCollection<AntennaConfig> AntList = new ObservableCollection<AntennaConfig>();
+            ObservableCollection<AntennaConfig> antennas = new ObservableCollection<AntennaConfig>();
 
             foreach (AntennaItem ant in readerItem.Antennas)
             {
-                AntList.Add(new AntennaConfig(ant.Number, ant.IsSelected, ant.HasPosition, ant.HasPositionOnGrid, ant.PositionLeft, ant.PositionTop, ant.GridPositionLeft, ant.GridPositionTop));
+                antennas.Add(new AntennaConfig(ant.Number, ant.IsSelected, ant.HasPosition, ant.HasPositionOnGrid, ant.PositionLeft, ant.PositionTop, ant.GridPositionLeft, ant.GridPositionTop));
             }
 
-            return new ReaderConfig(id, AntList, useHeader, header);
+            return new ReaderConfig(id, antennas, useHeader, header);
         }
     }
 }

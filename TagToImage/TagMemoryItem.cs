@@ -28,7 +28,7 @@ namespace TagToImage
 
         public TagMemoryItem(byte element, MemoryByteStatus status)
         {
-            // Element must be set before Status. The Element setter resets Status to unknown, so
+            // Element must be set before Status. The Element setter resets Status to Default, so
             // the reverse order would lose the status that was passed in.
             Element = element;
             Status = status;
@@ -67,7 +67,7 @@ namespace TagToImage
 
         public byte Element
         {
-            get { return (element); }
+            get { return element; }
             set
             {
                 element = value;

@@ -20,7 +20,7 @@ namespace TagToImage
         }
 
         /// <summary>
-        /// Variabl defy the width of a tray
+        /// Defines the width of a tray
         /// </summary>
         private int width;
 
@@ -44,7 +44,7 @@ namespace TagToImage
         }
 
         /// <summary>
-        /// Variabl defy the height of a tray
+        /// Defines the height of a tray
         /// </summary>
         private int height;
 
@@ -63,7 +63,7 @@ namespace TagToImage
         }
 
         /// <summary>
-        /// Variable defy the margin to the bottom border of a tray
+        /// Defines the margin to the bottom border of a tray
         /// </summary>
         private double verticalMargin;
 
@@ -85,7 +85,7 @@ namespace TagToImage
         }
 
         /// <summary>
-        /// Variable defy the margin to the left border of a tray
+        /// Defines the margin to the left border of a tray
         /// </summary>
         private double horizontalMargin;
 
@@ -105,7 +105,7 @@ namespace TagToImage
         }
 
         /// <summary>
-        /// Variable defy the spacing between two rows of tags
+        /// Defines the spacing between two rows of tags
         /// </summary>
         private double verticalSpacing;
 
@@ -126,7 +126,7 @@ namespace TagToImage
 
 
         /// <summary>
-        /// Variable defy the spacing between two columns of tags
+        /// Defines the spacing between two columns of tags
         /// </summary>
         private double horizontalSpacing;
 
@@ -231,7 +231,6 @@ namespace TagToImage
                 {
                     imageHeight = value;
                 }
-                imageHeight = value;
                 Settings.Default.TrayImageHeight = value;
                 NotifyPropertyChanged("ImageHeight");
             }
@@ -356,7 +355,7 @@ namespace TagToImage
 
         }
 
-        // Defines the ledBorderThickness, so that system font shine trough LED (when used as an overlay)
+        // Defines the ledBorderThickness, so that system font shine through LED (when used as an overlay)
         private double ledBorderThickness = 2;
 
         public double LEDBorderThickness

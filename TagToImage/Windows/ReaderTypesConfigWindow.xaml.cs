@@ -13,15 +13,14 @@ namespace TagToImage.Windows
         /// Working copy of the manager's reader types. Edits here reach the manager only when Apply
         /// is clicked; Cancel discards them.
         /// </summary>
-        private System.Collections.ObjectModel.ObservableCollection<ReaderManagement.ReaderType> readerTypesCollection = new System.Collections.ObjectModel.ObservableCollection<ReaderManagement.ReaderType>();
-        private ReaderManagement.Manager myManager;
+        private ObservableCollection<ReaderType> readerTypesCollection = new ObservableCollection<ReaderType>();
+        private Manager myManager;
 
-        public ReaderTypesConfigWindow(ReaderManagement.Manager myManager)
+        public ReaderTypesConfigWindow(Manager myManager)
         {
             this.myManager = myManager;
 
-            List<ReaderType> readerTypes = myManager.GetReaderTypes();
-            foreach (ReaderType readerType in readerTypes)
+            foreach (ReaderType readerType in myManager.GetReaderTypes())
             {
                 this.readerTypesCollection.Add(readerType);
             }
@@ -88,7 +87,7 @@ namespace TagToImage.Windows
         {
             int indexToMod = ReaderTypesDisplay.SelectedIndex;
 
-            //remove leading/trailing whitspace
+            //remove leading/trailing whitespace
             string inputName = NameInput.Text.Trim();
             string inputString = SearchStringInput.Text.Trim();
 
@@ -143,32 +142,32 @@ namespace TagToImage.Windows
         /// </summary>
         private void MoveElementToTopClick(object sender, RoutedEventArgs e)
         {
-            SwitchElements(ReaderTypesDisplay.SelectedIndex, 0);
+            MoveElement(ReaderTypesDisplay.SelectedIndex, 0);
         }
 
         private void MoveElementUpClick(object sender, RoutedEventArgs e)
         {
-            SwitchElements(ReaderTypesDisplay.SelectedIndex, ReaderTypesDisplay.SelectedIndex - 1);
+            MoveElement(ReaderTypesDisplay.SelectedIndex, ReaderTypesDisplay.SelectedIndex - 1);
         }
 
         private void MoveElementDownClick(object sender, RoutedEventArgs e)
         {
-            SwitchElements(ReaderTypesDisplay.SelectedIndex, ReaderTypesDisplay.SelectedIndex + 1);
+            MoveElement(ReaderTypesDisplay.SelectedIndex, ReaderTypesDisplay.SelectedIndex + 1);
         }
 
         private void MoveElementToBottomClick(object sender, RoutedEventArgs e)
         {
-            SwitchElements(ReaderTypesDisplay.SelectedIndex, readerTypesCollection.Count - 1);
+            MoveElement(ReaderTypesDisplay.SelectedIndex, readerTypesCollection.Count - 1);
         }
 
         /// <summary>
-        /// Moves the item at index1 to index2. Out-of-range or equal indices do nothing, for
-        /// example Up on row 0 asks for -1. Since index2 is below Count before the removal, the
+        /// Moves the item at fromIndex to toIndex. Out-of-range or equal indices do nothing, for
+        /// example Up on row 0 asks for -1. Since toIndex is below Count before the removal, the
         /// Insert stays valid and at most appends.
         /// </summary>
-        private void SwitchElements(int index1, int index2)
+        private void MoveElement(int fromIndex, int toIndex)
         {
-            if (index1 < 0 || index1 >= readerTypesCollection.Count || index2 < 0 || index2 >= readerTypesCollection.Count || index1 == index2)
+            if (fromIndex < 0 || fromIndex >= readerTypesCollection.Count || toIndex < 0 || toIndex >= readerTypesCollection.Count || fromIndex == toIndex)
             {
                 return;
             }
@@ -176,10 +175,10 @@ namespace TagToImage.Windows
             // insert; it is set to the new position afterwards.
             ReaderTypesDisplay.SelectedIndex = -1;
 
-            ReaderType temp = readerTypesCollection[index1];
-            readerTypesCollection.RemoveAt(index1);
-            readerTypesCollection.Insert(index2, temp);
-            ReaderTypesDisplay.SelectedIndex = index2;
+            ReaderType item = readerTypesCollection[fromIndex];
+            readerTypesCollection.RemoveAt(fromIndex);
+            readerTypesCollection.Insert(toIndex, item);
+            ReaderTypesDisplay.SelectedIndex = toIndex;
         }
 
         private void OnCancelClick(object sender, RoutedEventArgs e)

@@ -29,7 +29,7 @@ namespace TagToImage.Windows
             InitializeComponent();
             // save reference to reader
             reader = readerItem.Reader;
-            // add event hadler for read response
+            // add event handler for read response
             reader.readRegisterSuccessful += new ReadRegisterEventHandler(reader_readRegisterSuccessful);
             this.Closed += (s, e) => reader.readRegisterSuccessful -= reader_readRegisterSuccessful;
         }
@@ -43,8 +43,6 @@ namespace TagToImage.Windows
         /// </summary>
         void reader_readRegisterSuccessful(object sender, ReadRegisterEventArgs e)
         {
-            // Case labels mix upper and lower case hex, as in 0x0a and 0x0C. Only the value
-            // counts, so each register appears exactly once.
             switch (e.Register)
 	        {
                 case 0x00:
@@ -93,8 +91,6 @@ namespace TagToImage.Windows
                     Register09TextBox.Text = string.Format("{0:x2}", e.Content).ToUpper();
                     UpdateBitDisplay(Register09ChkBoxPanel, e.Content);
                     break;
-                // Same register as the 0x0A label in the XAML. Label case does not affect
-                // matching.
                 case 0x0a:
                     Register0ATextBox.Text = string.Format("{0:x2}", e.Content).ToUpper();
                     UpdateBitDisplay(Register0AChkBoxPanel, e.Content);
@@ -283,7 +279,6 @@ namespace TagToImage.Windows
         private void ReadRegister0A(object sender, RoutedEventArgs e)
         {
             clear(Register0ATextBox, Register0AChkBoxPanel);
-            // Same value as 0x0A. Lower case is used here and in the XAML label.
             reader.ReadRegister(0x0a);
         }
 
@@ -649,12 +644,11 @@ namespace TagToImage.Windows
         /// </summary>
         private void UpdateRegisterTextBox(TextBox textBox, StackPanel chkBxPanel)
         {
-            int tmp;
             // The conditional operator binds more loosely than ??, so each term is (IsChecked ??
             // false) ? bit : 0. An indeterminate (null) box counts as off. The eight terms are
             // distinct bits, so the sum stays within 0 to 255. For example, checking only the
             // first and last boxes gives 0x80 + 0x01 = 0x81.
-            tmp = ((chkBxPanel.Children[0] as CheckBox).IsChecked ?? false ? 0x80 : 0x00) +
+            int value = ((chkBxPanel.Children[0] as CheckBox).IsChecked ?? false ? 0x80 : 0x00) +
                 ((chkBxPanel.Children[1] as CheckBox).IsChecked ?? false ? 0x40 : 0x00) +
                 ((chkBxPanel.Children[2] as CheckBox).IsChecked ?? false ? 0x20 : 0x00) +
                 ((chkBxPanel.Children[3] as CheckBox).IsChecked ?? false ? 0x10 : 0x00) +
@@ -665,7 +659,7 @@ namespace TagToImage.Windows
             // Always two upper-case digits, so 0x81 shows as "81" and 0x03 as "03". Setting Text
             // raises TextChanged, and ParseInput then reapplies the same value to the checkboxes,
             // which leaves them unchanged.
-            textBox.Text = string.Format("{0:x2}", tmp).ToUpper();
+            textBox.Text = string.Format("{0:x2}", value).ToUpper();
         }
 
         /// <summary>
