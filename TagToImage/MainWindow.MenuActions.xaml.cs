@@ -148,7 +148,7 @@ namespace TagToImage
 								if(this.AsciiView.IsChecked == true){
 									// Values below 32 are control characters, so they are shown as
 									// character 0 instead of being rendered.
-									if((ushort)ti.MemCollection[x, y].Element < 32){
+									if(ti.MemCollection[x, y].Element < 32){
 										t.Content = Convert.ToChar(0).ToString();
 									}
 									else{
@@ -158,7 +158,7 @@ namespace TagToImage
 								else if(this.HexView.IsChecked == true){
 									// Hex is two uppercase digits with a 0x prefix. For example,
 									// 10 becomes "0x0A" and 255 becomes "0xFF".
-									if((ushort)ti.MemCollection[x, y].Element == 0){
+									if(ti.MemCollection[x, y].Element == 0){
 										t.Content = "0x00";
 									}
 									else{
@@ -339,8 +339,8 @@ namespace TagToImage
 			dlg.Title = "Select image";
 			// The dialog opens in the folder of the running executable.
 			Assembly curAssembly = Assembly.GetEntryAssembly();
-			string filePath = Path.GetDirectoryName(curAssembly.Location);
-			dlg.InitialDirectory = filePath;
+			string folder = Path.GetDirectoryName(curAssembly.Location);
+			dlg.InitialDirectory = folder;
 			dlg.Filter = "All images|*.jpg;*.gif;*.bmp;*.png|JPEG images|*.jpg;*.jpeg|GIF images|*.gif|PNG images|*.png|Bitmaps|*.bmp";
 
 			// The path is stored only from FileOk, so cancelling the dialog leaves the
@@ -629,8 +629,7 @@ namespace TagToImage
 
 		private void MenuPlaySound_Click(object sender, RoutedEventArgs e) {
 			if(this.ReaderSelected){
-				// The duration is truncated to whole units for the reader call.
-				this.SelectedReader.Reader.PlaySound((int)this.soundDuration);
+				this.SelectedReader.Reader.PlaySound(this.soundDuration);
 			}
 		}
 

@@ -367,7 +367,7 @@ namespace TagToImage
                         // false.
                         foreach (GridAntennaGroup gag in gridAntennaGroupCollection)
                         {
-                            if (antItem.HasPositionOnGrid && gag.HorizontalPosition == antItem.GridPositionLeft && gag.VerticalPosition == antItem.GridPositionTop)
+                            if (gag.HorizontalPosition == antItem.GridPositionLeft && gag.VerticalPosition == antItem.GridPositionTop)
                             {
                                 antItem.IsDisplayedOnGrid = true;
                                 antItem.AntennaGroup = gag;
@@ -885,15 +885,14 @@ namespace TagToImage
                 OpenFileDialog openImageDialog = new OpenFileDialog();
                 openImageDialog.Title = "Select image";
 
-                Assembly thisExe;
-                thisExe = Assembly.GetEntryAssembly();
+                Assembly thisExe = Assembly.GetEntryAssembly();
 
-                string file = System.IO.Path.GetDirectoryName(thisExe.Location);
+                string folder = System.IO.Path.GetDirectoryName(thisExe.Location);
 
                 // The dialog's Tag carries the TagItem from the context menu to
                 // openImageDialogFileOK.
                 openImageDialog.Tag = (sender as MenuItem).Tag;
-                openImageDialog.InitialDirectory = file;
+                openImageDialog.InitialDirectory = folder;
                 openImageDialog.Filter = "All images|*.jpg;*.gif;*.bmp;*.png|JPEG images|*.jpg;*.jpeg|GIF images|*.gif|PNG images|*.png|Bitmaps|*.bmp";
                 openImageDialog.FileOk += new System.ComponentModel.CancelEventHandler(openImageDialogFileOK);
                 openImageDialog.ShowDialog();
@@ -980,11 +979,10 @@ namespace TagToImage
         {
             OpenFileDialog openImageDialog = new OpenFileDialog();
             openImageDialog.Title = "Select image";
-            Assembly thisExe;
-            thisExe = Assembly.GetEntryAssembly();
+            Assembly thisExe = Assembly.GetEntryAssembly();
 
-            string file = System.IO.Path.GetDirectoryName(thisExe.Location);
-            openImageDialog.InitialDirectory = file;
+            string folder = System.IO.Path.GetDirectoryName(thisExe.Location);
+            openImageDialog.InitialDirectory = folder;
             openImageDialog.Filter = "All images|*.jpg;*.gif;*.bmp;*.png|JPEG images|*.jpg;*.jpeg|GIF images|*.gif|PNG images|*.png|Bitmaps|*.bmp";
             openImageDialog.FileOk += new System.ComponentModel.CancelEventHandler(openDisplayImageDialogFileOK);
             openImageDialog.ShowDialog();

@@ -84,13 +84,8 @@ namespace TagToImage.Animations
         {
             // The default origin and destination values are ignored, so From and To must both be
             // set on the animation.
-            double fromVal, toVal;
-
-            GridLength valFrom = (GridLength)GetValue(GridLengthAnimation.FromProperty);
-            fromVal = valFrom.Value;
-
-            GridLength valTo = (GridLength)GetValue(GridLengthAnimation.ToProperty);
-            toVal = valTo.Value;
+            double fromVal = ((GridLength)GetValue(GridLengthAnimation.FromProperty)).Value;
+            double toVal = ((GridLength)GetValue(GridLengthAnimation.ToProperty)).Value;
 
             // Both branches give the same linear blend from From to To. For example, From 200, To
             // 50 and progress 0.4 give 0.6 × 150 + 50 = 140. The unit always comes from To, and

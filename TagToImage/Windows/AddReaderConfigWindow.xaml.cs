@@ -28,26 +28,12 @@ namespace TagToImage.Windows
         /// </summary>
         private void AntTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            if (IsValidInput())
-            {
-                SaveConfigButton.IsEnabled = true;
-            }
-            else
-            {
-                SaveConfigButton.IsEnabled = false;
-            }
+            SaveConfigButton.IsEnabled = IsValidInput();
         }
 
         private void NameTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            if (IsValidInput())
-            {
-                SaveConfigButton.IsEnabled = true;
-            }
-            else
-            {
-                SaveConfigButton.IsEnabled = false;
-            }
+            SaveConfigButton.IsEnabled = IsValidInput();
         }
 
         private void SaveConfigButton_Click(object sender, RoutedEventArgs e)

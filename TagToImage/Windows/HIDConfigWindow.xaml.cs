@@ -428,7 +428,7 @@ namespace TagToImage.Windows
             }
         }
 
-        private void MoveTopCommandButton_Click(object sender, RoutedEventArgs e)
+        private void MoveUpCommandButton_Click(object sender, RoutedEventArgs e)
         {
             // The first row cannot move up.
             if (CommandList.SelectedIndex <= 0)
@@ -437,7 +437,7 @@ namespace TagToImage.Windows
             commands.Move(CommandList.SelectedIndex, CommandList.SelectedIndex - 1);
         }
 
-        private void MoveBottomCommandButton_Click(object sender, RoutedEventArgs e)
+        private void MoveDownCommandButton_Click(object sender, RoutedEventArgs e)
         {
             // The last row cannot move down.
             if (CommandList.SelectedIndex < 0 || CommandList.SelectedIndex >= commands.Count - 1)
@@ -455,16 +455,16 @@ namespace TagToImage.Windows
         {
             if (CommandList.SelectedItem != null) {
                                      
-                MoveBottomCommandButton.IsEnabled = true;
-                MoveTopCommandButton.IsEnabled = true;
+                MoveDownCommandButton.IsEnabled = true;
+                MoveUpCommandButton.IsEnabled = true;
                 RemoveCommandButton.IsEnabled = true;
 
                 if (CommandList.SelectedIndex == 0) {
-                    MoveTopCommandButton.IsEnabled = false;
+                    MoveUpCommandButton.IsEnabled = false;
                 }
 
                 if (CommandList.SelectedIndex == CommandList.Items.Count - 1) {
-                    MoveBottomCommandButton.IsEnabled = false;
+                    MoveDownCommandButton.IsEnabled = false;
                 }
 
                 // Add is disabled once the list holds as many entries as there are slots.
@@ -474,8 +474,8 @@ namespace TagToImage.Windows
                     AddCommandButton.IsEnabled = true;
             }
             else {
-                MoveBottomCommandButton.IsEnabled = false;
-                MoveTopCommandButton.IsEnabled = false;
+                MoveDownCommandButton.IsEnabled = false;
+                MoveUpCommandButton.IsEnabled = false;
                 RemoveCommandButton.IsEnabled = false;
                 
                 if (commands.Count == tempConfigs.Length)

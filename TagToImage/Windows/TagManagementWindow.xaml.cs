@@ -79,16 +79,16 @@ namespace TagToImage.Windows
                 // The old index is kept so a neighbour gets selected after removal. If the last of
                 // 5 items (index 4) is removed, index 3 is selected. If the only item is removed,
                 // index -1 clears the selection.
-                int temp = TagListBox.SelectedIndex;
+                int oldIndex = TagListBox.SelectedIndex;
                 (TagListBox.SelectedItem as TagConfig).Reset();
                 mainWin.Config.TagConfigs.Remove(TagListBox.SelectedItem as TagConfig);
-                if (temp < TagListBox.Items.Count)
+                if (oldIndex < TagListBox.Items.Count)
                 {
-                    TagListBox.SelectedIndex = temp;
+                    TagListBox.SelectedIndex = oldIndex;
                 }
-                else if (temp - 1< TagListBox.Items.Count)
+                else if (oldIndex - 1< TagListBox.Items.Count)
                 {
-                    TagListBox.SelectedIndex = temp - 1;
+                    TagListBox.SelectedIndex = oldIndex - 1;
                 }
             }
         }
