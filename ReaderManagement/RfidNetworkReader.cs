@@ -98,7 +98,7 @@ namespace ReaderManagement
         /// <summary>
         /// Builds a tag list from the collected reader's information.
         /// </summary>
-        public List<RfidTag> GetTagList()
+        public new List<RfidTag> GetTagList()
         {
             // The key passed to the network manager is the serial number prefixed with "RR", so
             // tags are looked up by that prefixed key; if SerialNumber is empty the key is just
